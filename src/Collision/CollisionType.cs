@@ -1,0 +1,12 @@
+namespace CurseOfTheCrescentIsleDX.Collision
+{
+    /// <summary>
+    /// How an entity blocks movement; the boss is set Passable once dead.
+    /// </summary>
+    public enum CollisionType
+    {
+        Passable = 0,
+        Impassable = 1,
+        Platform = 2
+    }
+}

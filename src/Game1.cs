@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using CurseOfTheCrescentIsleDX.Common;
 using CurseOfTheCrescentIsleDX.ScreenManagerGroup;
-using CurseOfTheCrescentIsleDX.EntityGroup.SimpleControllerGroup;
 using CurseOfTheCrescentIsleDX.GraphicsProcessing;
 using System.Xml.Linq;
 using System.IO;
@@ -43,7 +42,7 @@ namespace CurseOfTheCrescentIsleDX {
             // Create the screen manager component.
             screenManager = new ScreenManager(this);
             Components.Add(screenManager);
-            screenManager.AddScreen(new SplashScreen("GarlarenTitle",0));
+            screenManager.AddScreen(new SplashScreen("GarlarenTitle",0), null);
 
             // This runs after the device manager exists because it writes to it and applies
             // changes, and the saved choices override the Config.xml screen size.
@@ -99,7 +98,7 @@ namespace CurseOfTheCrescentIsleDX {
 
         protected override void OnExiting(Object sender, EventArgs args) {
             // The Steam API is shut down before the base exit handling runs.
-            Steamworks.SteamAPI.Shutdown();
+            global::Steamworks.SteamAPI.Shutdown();
             base.OnExiting(sender, args);
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CurseOfTheCrescentIsleDX.ComponentRedux;
 using CurseOfTheCrescentIsleDX.Common;
 using CurseOfTheCrescentIsleDX.Physics;
 using CurseOfTheCrescentIsleDX.LevelProcessing;

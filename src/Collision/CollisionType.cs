@@ -7,6 +7,11 @@ namespace CurseOfTheCrescentIsleDX.Collision
     {
         Passable = 0,
         Impassable = 1,
-        Platform = 2
+        Platform = 2,
+        /// <summary>
+        /// Open space, the same as Passable: nothing collides with it.
+        /// </summary>
+        None = 0,
+        Hollow = 3
     }
 }

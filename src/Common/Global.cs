@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using CurseOfTheCrescentIsleDX.GraphicsProcessing;
 
-using CurseOfTheCrescentIsleDX.Pickups;
 using CurseOfTheCrescentIsleDX.Gameplay;
 
 namespace CurseOfTheCrescentIsleDX.Common

@@ -42,6 +42,18 @@ namespace CurseOfTheCrescentIsleDX.Common
         /// Has the same value 16 as SHOOT_FIRE_TIMER_NAME, so in the enum both names stand for one
         /// value.
         /// </summary>
-        INVINCIBLE_GRAV_FLIP_TIMER = 16
+        INVINCIBLE_GRAV_FLIP_TIMER = 16,
+        /// <summary>
+        /// Other names for event slots above: the disappearing delays are the life and scale
+        /// timers, the growth after death is the slot that starts at zero, and the hover and
+        /// coin bounce delays are the slots that start complete.
+        /// </summary>
+        DISAPPEAR_DELAY2 = 17,
+        DISAPPEAR_DELAY3 = 18,
+        LEVEL1_TIMER_NAME = 19,
+        BIGGER_AFTER_DEATH_NAME = 19,
+        COIN_DROP_BEHIND_TIMER = 7,
+        HOVER_TIMER = 6,
+        DELAY_COIN_BOUNCE_TIMER = 16
     }
 }

@@ -7,9 +7,7 @@ using CurseOfTheCrescentIsleDX.LevelProcessing;
 using CurseOfTheCrescentIsleDX.GraphicsProcessing;
 using CurseOfTheCrescentIsleDX.Common;
 using System.Xml.Linq;
-using CurseOfTheCrescentIsleDX.Pickups;
 using CurseOfTheCrescentIsleDX.ScreenManagerGroup;
-using CurseOfTheCrescentIsleDX.Achievements;
 using CurseOfTheCrescentIsleDX.Steamworks;
 
 namespace CurseOfTheCrescentIsleDX.Gameplay

@@ -4,9 +4,7 @@ using CurseOfTheCrescentIsleDX.Physics;
 using CurseOfTheCrescentIsleDX.Common;
 using CurseOfTheCrescentIsleDX.Collision;
 using CurseOfTheCrescentIsleDX.LevelProcessing;
-using CurseOfTheCrescentIsleDX.Localization;
 using CurseOfTheCrescentIsleDX.ScreenManagerGroup;
-using CurseOfTheCrescentIsleDX.UserData;
 using CurseOfTheCrescentIsleDX.GraphicsProcessing;
 using CurseOfTheCrescentIsleDX.Steamworks;
 

@@ -11,7 +11,6 @@ using CurseOfTheCrescentIsleDX.Common;
 using CurseOfTheCrescentIsleDX.LevelProcessing;
 using CurseOfTheCrescentIsleDX.Physics;
 using CurseOfTheCrescentIsleDX.Collision;
-using CurseOfTheCrescentIsleDX.Animations;
 
 namespace CurseOfTheCrescentIsleDX.Gameplay
 {

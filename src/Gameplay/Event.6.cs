@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
-using CurseOfTheCrescentIsleDX.Animation;
 using CurseOfTheCrescentIsleDX.Collision;
 using CurseOfTheCrescentIsleDX.Common;
-using CurseOfTheCrescentIsleDX.Level;
 using CurseOfTheCrescentIsleDX.LevelProcessing;
 using CurseOfTheCrescentIsleDX.Physics;
 using CurseOfTheCrescentIsleDX.ScreenManagerGroup;

@@ -1,4 +1,5 @@
 #region Using Statements
+using System;
 using CurseOfTheCrescentIsleDX.Collision;
 using CurseOfTheCrescentIsleDX.Common;
 using CurseOfTheCrescentIsleDX.GraphicsProcessing;
@@ -70,6 +71,28 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                 private Event shotEnemy;
                 public Vector2 lastPosition;
                 private Entity aimTarget;
+                public bool pickupAble;
+
+                public bool StartTile
+                {
+                        get { return startTile; }
+                        set { startTile = value; }
+                }
+                public bool EndTile
+                {
+                        get { return endTile; }
+                        set { endTile = value; }
+                }
+                public CurseOfTheCrescentIsleDX.Gameplay.Effects.WarpLocation WarpLocation
+                {
+                        get { return warpLocation; }
+                        set { warpLocation = value; }
+                }
+                public string Dialogue
+                {
+                        get { return dialogue; }
+                        set { dialogue = value; }
+                }
 
                 #endregion
 
@@ -341,7 +364,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                                         velocity.X *= -1;
                                 }
                                 else if (pickupGrabState ==
-                                PickupGrabState.NotGrabbedPickeble)
+                                PickupGrabState.NotGrabbedPickedUpThrownRebouding)
                                 {
                                         // A pickup resting on another event is knocked off. The
                                         // tile to its left, in tile coordinates, decides which way
@@ -690,6 +713,194 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                                 }
                                 hitCount++;
                         }
+                }
+
+                #region Pickup, grab and throw
+
+                /// <summary>
+                /// The current state becomes the previous one, and the previous one the one
+                /// before it.
+                /// </summary>
+                public void SwitchPickupGrabState(PickupGrabState state)
+                {
+                        seriouslyLastPickupGrabState = previousPickupGrabState;
+                        previousPickupGrabState = pickupGrabState;
+                        pickupGrabState = state;
+                }
+
+                /// <summary>
+                /// Carried over the player's head: the player's hitbox covers it, so it is passable.
+                /// </summary>
+                public void notifyPickup(Player p)
+                {
+                        lastPickupThrower = p;
+                        if (pickupGrabState != PickupGrabState.PickedUp)
+                                SwitchPickupGrabState(PickupGrabState.PickedUp);
+                        CollisionType = CollisionType.Passable;
+                }
+
+                /// <summary>
+                /// Ridden under the player's feet: the player's hitbox covers it, so it is passable.
+                /// </summary>
+                public void notifyGrabbed(Player p)
+                {
+                        lastPickupThrower = p;
+                        if (pickupGrabState != PickupGrabState.Grabbed)
+                                SwitchPickupGrabState(PickupGrabState.Grabbed);
+                        CollisionType = CollisionType.Passable;
+                }
+
+                /// <summary>
+                /// Thrown: passable until it is clear of the player, then solid (the Thrown case
+                /// of Update).
+                /// </summary>
+                public void notifyThrown(Player p)
+                {
+                        lastPickupThrower = p;
+                        SwitchPickupGrabState(PickupGrabState.Thrown);
+                        CollisionType = CollisionType.Passable;
+                }
+
+                /// <summary>
+                /// Let go of: solid again where it stands.
+                /// </summary>
+                public void notifyNotGrabbed(Player p)
+                {
+                        lastPickupThrower = p;
+                        SwitchPickupGrabState(PickupGrabState.NotGrabbedPickedUpThrownRebouding);
+                        CollisionType = CollisionType.Impassable;
+                }
+
+                /// <summary>
+                /// After freezing water, a carried or ridden ice dude stays with the player that
+                /// holds it, whom the freeze may have lifted out of the new ice.
+                /// </summary>
+                private void handleCarryingIceCornerCase()
+                {
+                        for (int i = 0; i < Level.Players.Count; i++)
+                        {
+                                Player holder = Level.Players[i];
+                                Rectangle hB = holder.HitboxWorld();
+                                if (holder.carryingEnemy == this)
+                                {
+                                        position = new Vector2(position.X, hB.Top - HitboxWorld().Height);
+                                }
+                                else if (holder.grabbingEnemy == this)
+                                {
+                                        position = new Vector2(position.X, hB.Bottom - HitboxWorld().Height);
+                                }
+                                else
+                                {
+                                        continue;
+                                }
+                                desiredPosition = position;
+                                velocity = Vector2.Zero;
+                                break;
+                        }
+                }
+
+                /// <summary>
+                /// Flies to the target while its spin eases off; the Lerping case of Update sets it
+                /// into the target once the spin has stopped.
+                /// </summary>
+                public void LerpAndSpinTo(Entity target)
+                {
+                        aimTarget = target;
+                        enemyState = EnemyState.Lerping;
+                        SwitchPickupGrabState(PickupGrabState.NotGrabbedPickedUpThrownRebouding);
+                        CollisionType = CollisionType.Passable;
+                        velocity = Vector2.Zero;
+                        acceleration = Vector2.Zero;
+                        RotateAmount = 0;
+                        rotation = MathHelper.TwoPi * 2;
+                        origin = new Vector2(8, 8);
+                }
+
+                #endregion
+
+                #region Pits
+
+                /// <summary>
+                /// True when the tile just ahead of the walker's feet gives no footing.
+                /// </summary>
+                private bool isPitAhead()
+                {
+                        Rectangle hB = HitboxWorld();
+                        Vector2 tileAhead = Level.convertPositionToTilePosition(new Vector2(facing == Facing.right ? hB.Right + 1 : hB.Left - 1, hB.Bottom + 1));
+                        Entity tile = Level.getTile((int)tileAhead.X, (int)tileAhead.Y);
+                        return tile == null || !tile.Active || tile.CollisionType == CollisionType.None;
+                }
+
+                private void turnAround()
+                {
+                        facing = facing == Facing.right ? Facing.left : Facing.right;
+                }
+
+                /// <summary>
+                /// A walker on the ground turns around at a ledge, and is put back onto the tile it
+                /// stands on so that it never hangs over the edge.
+                /// </summary>
+                public void checkForPits()
+                {
+                        if (!isOnSomething || pickupGrabState != PickupGrabState.NotGrabbedPickedUpThrownRebouding || !isPitAhead())
+                                return;
+                        position.X = facing == Facing.right
+                                ? (float)Math.Floor(position.X / Global.TileSizeX) * Global.TileSizeX
+                                : (float)Math.Ceiling(position.X / Global.TileSizeX) * Global.TileSizeX;
+                        desiredPosition = position;
+                        velocity.X = 0;
+                        turnAround();
+                }
+
+                /// <summary>
+                /// Turns around at a ledge without moving: for one that has just been set down.
+                /// </summary>
+                public void checkForPitsNoSnapCheck()
+                {
+                        if (isPitAhead())
+                                turnAround();
+                }
+
+                #endregion
+
+                /// <summary>
+                /// Spawns smoke on a grid over the area, one puff every step pixels along each axis,
+                /// each pushed by an acceleration drawn from the given ranges.
+                /// </summary>
+                public void spawnSmoke(Vector2 pos, Rectangle area, int step, int minAccX, int maxAccX, int minAccY, int maxAccY)
+                {
+                        for (int i = 0; i < area.Width; i += step)
+                        {
+                                for (int j = 0; j < area.Height; j += step)
+                                {
+                                        Event smoke = Level.spawnEvent(new Vector2(pos.X + i, pos.Y + j), EntityType.SMOKE);
+                                        smoke.acceleration = new Vector2(Level.rand.Next(minAccX, maxAccX), Level.rand.Next(minAccY, maxAccY));
+                                }
+                        }
+                }
+
+                /// <summary>
+                /// Black and white in turn while the flash timer runs, ending on white.
+                /// </summary>
+                public void FlashBlack()
+                {
+                        color = (int)(Timers[(int)TimerNameType.FLASH_TIMER].PercentDone() * 4) % 2 == 0 ? Color.Black : Color.White;
+                }
+
+                /// <summary>
+                /// A copy of this event as it is now, for collision callbacks to read.
+                /// </summary>
+                public Event Clone()
+                {
+                        return (Event)MemberwiseClone();
+                }
+
+                /// <summary>
+                /// Orders events by layer, so that sorting the level's events sorts their drawing.
+                /// </summary>
+                public int CompareTo(object obj)
+                {
+                        return layer.CompareTo(((Event)obj).layer);
                 }
         }
 }

@@ -10,7 +10,6 @@ using Microsoft.Xna.Framework.Graphics;
 using CurseOfTheCrescentIsleDX.ScreenManagerGroup;
 using CurseOfTheCrescentIsleDX.Gameplay.Effects;
 using Microsoft.Xna.Framework.Input;
-using CurseOfTheCrescentIsleDX.SoundEffects;
 using CurseOfTheCrescentIsleDX.Steamworks;
 
 namespace CurseOfTheCrescentIsleDX.Gameplay

@@ -623,7 +623,7 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
                     numCoins++;
                 }
             }
-            if (gameModeType == GameModeType.Story)
+            if (gameModeType == GameModeType.StoryMode)
             {
                 TextWriter tw;
                 // Errors while writing the save are swallowed. A failed save never interrupts the
@@ -1938,7 +1938,7 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
                         {
                             switch (type)
                             {
-                                case LevelTransitionType.FadeToBlack:
+                                case LevelTransitionType.FadeToBlackTileShrink:
                                     transitionTimer.MaxMilliseconds = 80;
                                     Rectangle rect = tiles[i, j].SourceRectangle;
                                     int x = rect.X;

@@ -5,10 +5,7 @@ using Microsoft.Xna.Framework.Input;
 
 using CurseOfTheCrescentIsleDX.GraphicsProcessing;
 using CurseOfTheCrescentIsleDX.Collision;
-using CurseOfTheCrescentIsleDX.Shooter;
-using CurseOfTheCrescentIsleDX.Platformer;
 using CurseOfTheCrescentIsleDX.Gameplay;
-using CurseOfTheCrescentIsleDX.GameMapBuilder;
 using CurseOfTheCrescentIsleDX.LevelProcessing;
 using static CurseOfTheCrescentIsleDX.Common.Global;
 using static CurseOfTheCrescentIsleDX.ScreenManagerGroup.ScreenManager;

@@ -18,7 +18,6 @@ using System.Security;
 using Steamworks;
 using CurseOfTheCrescentIsleDX.Steamworks;
 using System.Media;
-using CurseOfTheCrescentIsleDX.GameplayScreens;
 
 namespace CurseOfTheCrescentIsleDX.ScreenManagerGroup
 {

@@ -361,7 +361,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
                 {
                     // Campaign mode opens the opening cutscene; the other modes skip straight to
                     // their gameplay or password screen with the same hero choice.
-                    if (gameModeType == GameModeType.NormalCampaignMode)
+                    if (gameModeType == GameModeType.StoryMode)
                     {
                         if (playerCount == 1)
                         {
@@ -385,7 +385,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
                         }
                     }
 
-                    if (gameModeType != GameModeType.NormalCampaignMode)
+                    if (gameModeType != GameModeType.StoryMode)
                     {
                         if (gameModeType == GameModeType.BossRushMode)
                         {

@@ -391,7 +391,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
                     // stones set cannot reach this point, because death returns above.
                     if (level.AllStonesSet)
                     {
-                        level.TurnBlack();
+                        level.TurnBlack(-2);
                         // Only tiles and player one update during the fade. Enemies and collisions
                         // are frozen, and the hero's input is locked.
                         level.UpdateTilesOnly(gameTime);
@@ -496,7 +496,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
 
                             // The screen exits, and the cutscene gets the same players, mode and
                             // elapsed time. A mode not listed here stays on this screen.
-                            if (gameModeType == GameModeType.StandardMode)
+                            if (gameModeType == GameModeType.StoryMode)
                             {
                                 ExitScreen();
                                 ScreenManager.AddScreen(new CutsceneScreen(numberOfPlayers, playerSelection, "Ending", gameModeType, speedRunMilliseconds), ControllingPlayer);

@@ -177,10 +177,10 @@ namespace CurseOfTheCrescentIsleDX.Screens
                 return;
             }
 
-            // LevelNameEnum._none_ is the value that signals no stage matched.
+            // LevelNameEnum.NONE is the value that signals no stage matched.
             LevelNameEnum levelName = LevelTransitionManager.getStageName(password);
 
-            if (levelName == LevelNameEnum._none_)
+            if (levelName == LevelNameEnum.NONE)
             {
                 message = "PASSWORD FAILED.";
             }

@@ -1,0 +1,48 @@
+using System;
+using CurseOfTheCrescentIsleDX.Common;
+using CurseOfTheCrescentIsleDX.ScreenManagerGroup;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace CurseOfTheCrescentIsleDX.Screens
+{
+    /// <summary>
+    /// A popup that asks a question: select accepts it, cancel closes it.
+    /// </summary>
+    class MessageBoxScreen : GameScreen
+    {
+        private string message;
+
+        public event EventHandler<PlayerIndexEventArgs> Accepted;
+
+        public MessageBoxScreen(string message)
+        {
+            this.message = message + "\nSELECT: YES    CANCEL: NO";
+            IsPopup = true;
+        }
+
+        public override void HandleInput(InputState input)
+        {
+            PlayerIndex playerIndex;
+            if (input.IsMenuSelect(ControllingPlayer, out playerIndex))
+            {
+                Accepted?.Invoke(this, new PlayerIndexEventArgs(playerIndex));
+                ExitScreen();
+            }
+            else if (input.IsMenuCancel(ControllingPlayer, out playerIndex))
+            {
+                ExitScreen();
+            }
+        }
+
+        public override void Draw(GameTime gameTime)
+        {
+            ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 2 / 3);
+            SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, null, null, null,
+                Matrix.CreateScale(Global.CameraScale.X, Global.CameraScale.Y, 1));
+            spriteBatch.DrawString(ScreenManager.Font, message, new Vector2(20, 70), Color.White * TransitionAlpha);
+            spriteBatch.End();
+        }
+    }
+}

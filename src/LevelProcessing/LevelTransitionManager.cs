@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -97,6 +98,12 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
                 case "BOSS":
                     return LevelNameEnum.Level4Part7;
                 default:
+                    // Every other code that getCode shows leads to its own stage.
+                    foreach (LevelNameEnum stageName in Enum.GetValues(typeof(LevelNameEnum)))
+                    {
+                        if (code != null && code != "" && getCode(stageName) == code)
+                            return stageName;
+                    }
                     return levelNameOut;
             }
         }

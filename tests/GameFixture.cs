@@ -1,7 +1,9 @@
 using System.Collections.Concurrent;
 using CurseOfTheCrescentIsleDX;
 using CurseOfTheCrescentIsleDX.ScreenManagerGroup;
+using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 /// <summary>
@@ -57,6 +59,43 @@ public sealed class GameFixture : IDisposable
                 Screens.Draw(time);
             }
         });
+    }
+
+    /// <summary>
+    /// Holds the given keys down on the keyboard that the game reads (none: all up).
+    /// </summary>
+    public void Hold(params Keys[] keys)
+    {
+        typeof(Keyboard).GetMethod("SetKeys", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new List<Keys>(keys) });
+    }
+
+    /// <summary>
+    /// Presses each key for one frame and lets it go for one.
+    /// </summary>
+    public void Tap(params Keys[] keys)
+    {
+        foreach (Keys key in keys)
+        {
+            Hold(key);
+            Frames(1);
+            Hold();
+            Frames(1);
+        }
+    }
+
+    public T Top<T>() where T : GameScreen
+    {
+        return Run(() => Screens.GetScreens().Last() as T);
+    }
+
+    public static T Field<T>(object owner, string name, Type declaringType = null)
+    {
+        return (T)(declaringType ?? owner.GetType()).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+    }
+
+    public static void SetField(object owner, string name, object value, Type declaringType = null)
+    {
+        (declaringType ?? owner.GetType()).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(owner, value);
     }
 
     /// <summary>

@@ -62,6 +62,16 @@ public sealed class GameFixture : IDisposable
     }
 
     /// <summary>
+    /// Runs frames until the condition holds, at most the given number; whether it came to hold.
+    /// </summary>
+    public bool FramesUntil(Func<bool> condition, int most)
+    {
+        for (int i = 0; i < most && !Run(condition); i++)
+            Frames(1);
+        return Run(condition);
+    }
+
+    /// <summary>
     /// Holds the given keys down on the keyboard that the game reads (none: all up).
     /// </summary>
     public void Hold(params Keys[] keys)

@@ -50,6 +50,16 @@ namespace CurseOfTheCrescentIsleDX.Collision
         public bool deflating;
         private Rectangle hitboxWorldLocal;
 
+        public override Vector2 Position
+        {
+            get { return base.Position; }
+            set
+            {
+                base.Position = value;
+                calculateHitboxWorldLocal();
+            }
+        }
+
         public Vector2 DesiredPosition
         {
             get { return desiredPosition;}
@@ -250,8 +260,9 @@ namespace CurseOfTheCrescentIsleDX.Collision
         public void calculateHitboxWorldLocal()
         {
             // Both the rounding and the flip branch use the current sourceRectangle and scale.
-            // This must be called again after position, facing, hitbox or animation changes,
-            // because HitboxWorld returns only the cached value.
+            // HitboxWorld returns only the cached value, so this runs whenever Position is set
+            // and again at the start of every Update, after position, facing, hitbox or
+            // animation changes.
             if (spriteEffects == SpriteEffects.None)
             {
                 // Convert.ToInt32 rounds half to even, the same as Math.Round with no mode, so
@@ -691,6 +702,7 @@ namespace CurseOfTheCrescentIsleDX.Collision
         /// <param name="gameTime">Current gameTime of the game running, used for many operations that have a Timespan dependency.</param>
         public override void Update(GameTime gameTime)
         {
+            calculateHitboxWorldLocal();
             // Vine tiles skip the whole Update while they are not wiggling, but only once
             // sourceRectangle is set. This lets the first update initialise the source rectangle
             // before the early return applies.

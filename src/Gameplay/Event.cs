@@ -752,13 +752,14 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
 
                 /// <summary>
                 /// Thrown: passable until it is clear of the player, then solid (the Thrown case
-                /// of Update).
+                /// of Update), and as fast as a throw, 300, which each bounce lowers by 80.
                 /// </summary>
                 public void notifyThrown(Player p)
                 {
                         lastPickupThrower = p;
                         SwitchPickupGrabState(PickupGrabState.Thrown);
                         CollisionType = CollisionType.Passable;
+                        maxVelocity.X = 300;
                 }
 
                 /// <summary>
@@ -821,12 +822,14 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                 #region Pits
 
                 /// <summary>
-                /// True when the tile just ahead of the walker's feet gives no footing.
+                /// True when the tile under the walker's leading edge gives no footing: the same
+                /// columns that the ice dude probes for water, so that it freezes water before it
+                /// would turn at it.
                 /// </summary>
                 private bool isPitAhead()
                 {
                         Rectangle hB = HitboxWorld();
-                        Vector2 tileAhead = Level.convertPositionToTilePosition(new Vector2(facing == Facing.right ? hB.Right + 1 : hB.Left - 1, hB.Bottom + 1));
+                        Vector2 tileAhead = Level.convertPositionToTilePosition(new Vector2(facing == Facing.right ? hB.Right : hB.Left, hB.Bottom));
                         Entity tile = Level.getTile((int)tileAhead.X, (int)tileAhead.Y);
                         return tile == null || !tile.Active || tile.CollisionType == CollisionType.None;
                 }

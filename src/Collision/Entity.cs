@@ -50,16 +50,6 @@ namespace CurseOfTheCrescentIsleDX.Collision
         public bool deflating;
         private Rectangle hitboxWorldLocal;
 
-        public override Vector2 Position
-        {
-            get { return base.Position; }
-            set
-            {
-                base.Position = value;
-                calculateHitboxWorldLocal();
-            }
-        }
-
         public Vector2 DesiredPosition
         {
             get { return desiredPosition;}
@@ -260,8 +250,7 @@ namespace CurseOfTheCrescentIsleDX.Collision
         public void calculateHitboxWorldLocal()
         {
             // Both the rounding and the flip branch use the current sourceRectangle and scale.
-            // HitboxWorld returns only the cached value, so this runs whenever Position is set
-            // and again at the start of every Update, after position, facing, hitbox or
+            // HitboxWorld calls this, so the cached value follows position, facing, hitbox and
             // animation changes.
             if (spriteEffects == SpriteEffects.None)
             {
@@ -691,6 +680,7 @@ namespace CurseOfTheCrescentIsleDX.Collision
         /// <returns>The hitbox in world coordinates</returns>
         public virtual Rectangle HitboxWorld()
         {
+            calculateHitboxWorldLocal();
             return hitboxWorldLocal;
         }
 
@@ -702,7 +692,6 @@ namespace CurseOfTheCrescentIsleDX.Collision
         /// <param name="gameTime">Current gameTime of the game running, used for many operations that have a Timespan dependency.</param>
         public override void Update(GameTime gameTime)
         {
-            calculateHitboxWorldLocal();
             // Vine tiles skip the whole Update while they are not wiggling, but only once
             // sourceRectangle is set. This lets the first update initialise the source rectangle
             // before the early return applies.

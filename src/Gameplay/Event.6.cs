@@ -42,7 +42,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
 
                 // These types always count as on screen, so they keep updating when the camera
                 // cannot see them.
-                if (forceUpdate || type == EntityType.CARFEE || type == EntityType.HORIZONTAL_FIRE || type == EntityType.STALACTITE || type == EntityType.STALACTITE_LEFT || type == EntityType.STALACTITE_RIGHT || type == EntityType.VERTICAL_FIRE || type == EntityType.FIRE_FLIPPER || type == EntityType.BOSS1 || type == EntityType.BOSS1_CHIN || type == EntityType.BOSS1_EYE || type == EntityType.BOSS2 || type == EntityType.BOSS2_SHOT || type == EntityType.BOSS3 || type == EntityType.BOSS3_EYE || type == EntityType.BOSS4 || type == EntityType.BOSS4_LEG || type == EntityType.BOSS4_SHOT || type == EntityType.BOSS4_SHOT_IMAGE || type == EntityType.LAST_STAGE_SPIKE || type == EntityType.BIG_SHADOW)
+                if (forceUpdate || type == EntityType.CARFEE || type == EntityType.HORIZONTAL_FIRE || type == EntityType.STALACTITE || type == EntityType.STALACTITE_LEFT || type == EntityType.STALACTITE_RIGHT || type == EntityType.VERTICAL_FIRE || type == EntityType.FIRE_FLIPPER || type == EntityType.BOSS1 || type == EntityType.BOSS1_CHIN || type == EntityType.BOSS1_EYE || type == EntityType.BOSS2 || type == EntityType.BOSS2_SHOT || type == EntityType.BOSS3 || type == EntityType.BOSS3_EYE || type == EntityType.BOSS4 || type == EntityType.BOSS4_LEG || type == EntityType.BOSS4_SHOT || type == EntityType.BOSS4_SHOT_IMAGE || type == EntityType.LAST_STAGE_SPIKE || type == EntityType.BIG_SHADOW || type == EntityType.MOON)
                 {
                     onScreen = true;
                 }

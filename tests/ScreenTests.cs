@@ -1,5 +1,6 @@
 using CurseOfTheCrescentIsleDX;
 using CurseOfTheCrescentIsleDX.Common;
+using CurseOfTheCrescentIsleDX.LevelProcessing;
 using CurseOfTheCrescentIsleDX.ScreenManagerGroup;
 using CurseOfTheCrescentIsleDX.Screens;
 using Microsoft.Xna.Framework;
@@ -151,6 +152,31 @@ public class ScreenTests
             game.Frames(2);
         });
         Assert.Contains("Stored achievement ACH_BAD_WORD_PW", output);
+    }
+
+    [Fact]
+    public void ARightPasswordStartsItsStage()
+    {
+        game.Show(() => new PasswordScreen(PlayerSelection.King, 1));
+        type("CAPS");
+        game.Frames(3);
+        GameplayScreen gameplay = game.Top<GameplayScreen>();
+        Assert.Equal(LevelNameEnum.Level2Part1, GameFixture.Field<Level>(gameplay, "level").Name);
+    }
+
+    [Fact]
+    public void ThePauseMenuShowsTheStagePasswordAndResumes()
+    {
+        Level level = MapTests.Start(game, LevelNameEnum.Level1Update1, GameModeType.BossRushMode);
+        game.Tap(Keys.Escape);
+        PauseMenuScreen pause = game.Top<PauseMenuScreen>();
+        Assert.Equal("HOME", GameFixture.Field<string>(pause, "code"));
+        Vector2 frozen = level.Player.Position;
+        game.Frames(10);
+        Assert.Equal(frozen, level.Player.Position);
+
+        game.Tap(Keys.Space);
+        Assert.IsType<GameplayScreen>(game.Top<GameScreen>());
     }
 
     [Fact]

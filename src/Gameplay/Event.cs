@@ -759,6 +759,8 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                         lastPickupThrower = p;
                         SwitchPickupGrabState(PickupGrabState.Thrown);
                         CollisionType = CollisionType.Passable;
+                        // The throw's speed cap, which each bounce lowers by 80 (Event.2.cs:135).
+                        maxVelocity.X = 300;
                 }
 
                 /// <summary>

@@ -250,8 +250,8 @@ namespace CurseOfTheCrescentIsleDX.Collision
         public void calculateHitboxWorldLocal()
         {
             // Both the rounding and the flip branch use the current sourceRectangle and scale.
-            // This must be called again after position, facing, hitbox or animation changes,
-            // because HitboxWorld returns only the cached value.
+            // HitboxWorld calls this, so the cached value follows position, facing, hitbox and
+            // animation changes.
             if (spriteEffects == SpriteEffects.None)
             {
                 // Convert.ToInt32 rounds half to even, the same as Math.Round with no mode, so
@@ -680,6 +680,7 @@ namespace CurseOfTheCrescentIsleDX.Collision
         /// <returns>The hitbox in world coordinates</returns>
         public virtual Rectangle HitboxWorld()
         {
+            calculateHitboxWorldLocal();
             return hitboxWorldLocal;
         }
 

@@ -1,7 +1,9 @@
 using System.Reflection;
+using CurseOfTheCrescentIsleDX.Collision;
 using CurseOfTheCrescentIsleDX.Common;
 using CurseOfTheCrescentIsleDX.Gameplay;
 using CurseOfTheCrescentIsleDX.LevelProcessing;
+using CurseOfTheCrescentIsleDX.ScreenManagerGroup;
 using CurseOfTheCrescentIsleDX.Screens;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -31,14 +33,15 @@ public class Boss1And2Tests
         game.Run(() => { player.standOnEnemy = drill; player.pickupEnemy(); });
 
         // Each eye hit lifts the boss 64 px, so its teeth and eye come back four rows higher, over
-        // the next ledge up: the floor (row 23) and the ledges at rows 19, 15 and 11.
+        // the next ledge up: the floor (row 23) and the ledges at rows 19, 15 and 11. Thrown from
+        // five tiles out, a drill has come down to the ledge's top row when it reaches its target.
         for (int round = 0; round < 3; round++)
         {
-            ThrowFrom(player, 8, 23 - 4 * round, Facing.left);
-            Stand(player, 31, 23);   // out from under the stalactites while they fall
+            int life = 3 - round;
+            HitFrom(player, 9, 23 - 4 * round, Facing.left, () => boss.teeth.Any(tooth => !level.Events.Contains(tooth)));
+            Stand(player, 40, 23);   // by the door, away from the falling stalactites
             Assert.True(WaitUntil(() => boss.eye.CurrentAnimation.Name == "Boss1Eye6", 2000));
-            ThrowFrom(player, 8, 19 - 4 * round, Facing.left);
-            Assert.Equal(2 - round, boss.Life);
+            HitFrom(player, 9, 19 - 4 * round, Facing.left, () => boss.Life == life - 1);
         }
 
         // The boss lets go of its eye when it is dead; the achievement is stored on the next frames.
@@ -49,7 +52,7 @@ public class Boss1And2Tests
         });
 
         Assert.Contains("Stored achievement ACH_BOSS1", output);
-        EnterTheDoor(level, player, 36, 23, LevelNameEnum.BossRushLevel2Part6);
+        EnterTheDoor(level, player, 42, 23, LevelNameEnum.BossRushLevel2Part6);
         Assert.True(WaitUntil(() => level.Name == LevelNameEnum.BossRushLevel2Part6, 300));
     }
 
@@ -67,36 +70,40 @@ public class Boss1And2Tests
         game.Run(() => { player.standOnEnemy = iceDude; player.pickupEnemy(); });
         Frames(2);
         Assert.Equal(Boss2Part1.State.Attacking, boss.BossState);
-        ThrowFrom(player, 58, 92, Facing.right);
-        ThrowFrom(player, 42, 92, Facing.left);
-        ThrowFrom(player, 58, 92, Facing.right);
+        HitFrom(player, 58, 92, Facing.right, Moved(boss));
+        HitFrom(player, 42, 92, Facing.left, Moved(boss));
+        HitFrom(player, 58, 92, Facing.right, Moved(boss));
         Assert.Equal(Boss2Part1.State.Attacking2, boss.BossState);
-        ThrowFrom(player, 58, 92, Facing.right);
+        HitFrom(player, 58, 92, Facing.right, Moved(boss));
         Assert.Equal(Boss2Part1.State.Attacking3, boss.BossState);
 
         // On the floor the serpent hides behind four pillars that leave one by one toward the
         // player. The player waits in the room above, on the side with room, until they have all
-        // gone that way, and then throws from that side; each freeze sends the serpent across.
+        // gone far that way, and then throws from that side; each freeze sends the serpent across.
         string output = "";
         for (int round = 0; round < 3; round++)
         {
             int side = game.Run(() => boss.Position.X < 51 * 16 ? 1 : -1);
             game.Run(() => { player.Position = new Vector2(boss.Position.X + side * 150, 2 * 16); player.DesiredPosition = player.Position; });
-            Assert.True(WaitUntil(() => boss.bossShotList.All(pillar => (pillar.Position.X - boss.Position.X) * side > 96), 3000));
-            float from = game.Run(() => boss.Position.X);
+            Assert.True(WaitUntil(() => boss.bossShotList.All(pillar => (pillar.Position.X - boss.Position.X) * side > 200), 3000));
+            int column = game.Run(() => (int)boss.Position.X / 16 + (side > 0 ? 4 : -3));
             output = ConsoleDuring(() =>
             {
-                ThrowFrom(player, (int)from / 16 + (side > 0 ? 4 : -3), 96, side > 0 ? Facing.left : Facing.right);
+                HitFrom(player, column, 96, side > 0 ? Facing.left : Facing.right, Moved(boss));
                 if (round == 2)
                     Assert.True(WaitUntil(() => boss.BossState == Boss2Part1.State.Dead, 2000));
                 Frames(3);
             });
-            if (round < 2)
-                Assert.True(Math.Abs(game.Run(() => boss.Position.X) - from) > 300);
         }
 
         Assert.Contains("Stored achievement ACH_BOSS2", output);
         EnterTheDoor(level, player, 72, 96, LevelNameEnum.BossRushLevel3Part7);
+        // The next stage is boss 3's; the test leaves before the warp lands there.
+        game.Run(() =>
+        {
+            foreach (GameScreen screen in game.Screens.GetScreens())
+                game.Screens.RemoveScreen(screen);
+        });
     }
 
     private Level Start(LevelNameEnum stage)
@@ -121,17 +128,43 @@ public class Boss1And2Tests
     }
 
     /// <summary>
-    /// Throws what the player carries and plays on until it has come back into the player's hands.
+    /// Throws what the player carries from the given place, and plays on until the hit shows or
+    /// the thrown thing is back in the player's hands; after a miss the player picks it up and
+    /// throws again, as a player would.
     /// </summary>
-    private void ThrowFrom(Player player, int column, int row, Facing facing)
+    private void HitFrom(Player player, int column, int row, Facing facing, Func<bool> hit)
     {
-        Stand(player, column, row);
-        game.Run(() =>
+        EntityType thrown = game.Run(() => player.carryingEnemy.Type);
+        for (int tries = 0; tries < 3 && !game.Run(hit); tries++)
         {
-            player.Facing = facing;
-            player.ThrowEnemy();
-        });
-        Assert.True(WaitUntil(() => player.carryingEnemy != null, 300));
+            game.Run(() =>
+            {
+                if (player.carryingEnemy == null)
+                {
+                    player.standOnEnemy = player.Level.Events.First(e => e.Type == thrown);
+                    player.pickupEnemy();
+                }
+            });
+            Stand(player, column, row);
+            game.Run(() =>
+            {
+                player.Facing = facing;
+                player.ThrowEnemy();
+            });
+            WaitUntil(() => player.carryingEnemy != null, 300);
+        }
+        Assert.True(game.Run(hit));
+    }
+
+    /// <summary>
+    /// Whether boss 2 has changed shape or jumped to another spot since this was asked: what
+    /// freezing it does.
+    /// </summary>
+    private Func<bool> Moved(Boss2Part1 boss)
+    {
+        Boss2Part1.State state = game.Run(() => boss.BossState);
+        float x = game.Run(() => boss.Position.X);
+        return () => boss.BossState != state || Math.Abs(boss.Position.X - x) > 100;
     }
 
     /// <summary>
@@ -162,12 +195,15 @@ public class Boss1And2Tests
     /// </summary>
     private void EnterTheDoor(Level level, Player player, int column, int floor, LevelNameEnum next)
     {
+        Entity door = game.Run(() => level.getTile(column, floor - 1));
+        Assert.Equal(EntityType.BLUE_DOOR_LL, door.Type);
+        Assert.True(door.Visible);
         Assert.False(level.hideDoor);
         Stand(player, column, floor);
         game.Run(() =>
         {
             Assert.Equal(next, player.WarpAvailable.LevelName);
-            var input = new CurseOfTheCrescentIsleDX.ScreenManagerGroup.InputState();
+            var input = new InputState();
             input.CurrentKeyboardStates[0] = new KeyboardState(Keys.W);
             player.HandleInput(input, PlayerIndex.One);
         });

@@ -1,4 +1,3 @@
-using System.Reflection;
 using CurseOfTheCrescentIsleDX.Collision;
 using CurseOfTheCrescentIsleDX.Common;
 using CurseOfTheCrescentIsleDX.Gameplay;
@@ -26,7 +25,7 @@ public class Boss1And2Tests
     [Fact]
     public void Boss1FallsToDrillsInTeethAndEyeAndItsDoorLeadsToBoss2()
     {
-        Level level = Start(LevelNameEnum.BossRoom1);
+        Level level = game.Start(LevelNameEnum.BossRoom1, GameModeType.BossRushMode);
         Player player = level.Player;
         Boss1 boss = game.Run(() => level.Events.OfType<Boss1>().Single());
         Event drill = game.Run(() => level.Events.Single(e => e.Type == EntityType.DRILL));
@@ -40,26 +39,26 @@ public class Boss1And2Tests
             int life = 3 - round;
             HitFrom(player, 9, 23 - 4 * round, Facing.left, () => boss.teeth.Any(tooth => !level.Events.Contains(tooth)));
             Stand(player, 40, 23);   // by the door, away from the falling stalactites
-            Assert.True(WaitUntil(() => boss.eye.CurrentAnimation.Name == "Boss1Eye6", 2000));
+            Assert.True(game.FramesUntil(() => boss.eye.CurrentAnimation.Name == "Boss1Eye6", 2000));
             HitFrom(player, 9, 19 - 4 * round, Facing.left, () => boss.Life == life - 1);
         }
 
         // The boss lets go of its eye when it is dead; the achievement is stored on the next frames.
-        string output = ConsoleDuring(() =>
+        string output = GameFixture.ConsoleDuring(() =>
         {
-            Assert.True(WaitUntil(() => boss.eye == null, 2000));
-            Frames(3);
+            Assert.True(game.FramesUntil(() => boss.eye == null, 2000));
+            game.Frames(3);
         });
 
         Assert.Contains("Stored achievement ACH_BOSS1", output);
         EnterTheDoor(level, player, 42, 23, LevelNameEnum.BossRushLevel2Part6);
-        Assert.True(WaitUntil(() => level.Name == LevelNameEnum.BossRushLevel2Part6, 300));
+        Assert.True(game.FramesUntil(() => level.Name == LevelNameEnum.BossRushLevel2Part6, 300));
     }
 
     [Fact]
     public void Boss2FallsToIceInItsThreeShapesAndItsDoorOpens()
     {
-        Level level = Start(LevelNameEnum.BossRushLevel2Part6);
+        Level level = game.Start(LevelNameEnum.BossRushLevel2Part6, GameModeType.BossRushMode);
         Player player = level.Player;
         Boss2Part1 boss = game.Run(() => level.boss2);
         Event iceDude = game.Run(() => level.Events.First(e => e.Type == EntityType.ICE_DUDE));
@@ -68,7 +67,7 @@ public class Boss1And2Tests
         // Holding the ice dude starts the fight. The ice eye and then the serpent hover at rows 86
         // to 89, in reach of a throw from the ledge (row 92) that runs between their spots.
         game.Run(() => { player.standOnEnemy = iceDude; player.pickupEnemy(); });
-        Frames(2);
+        game.Frames(2);
         Assert.Equal(Boss2Part1.State.Attacking, boss.BossState);
         HitFrom(player, 58, 92, Facing.right, Moved(boss));
         HitFrom(player, 42, 92, Facing.left, Moved(boss));
@@ -85,14 +84,14 @@ public class Boss1And2Tests
         {
             int side = game.Run(() => boss.Position.X < 51 * 16 ? 1 : -1);
             game.Run(() => { player.Position = new Vector2(boss.Position.X + side * 150, 2 * 16); player.DesiredPosition = player.Position; });
-            Assert.True(WaitUntil(() => boss.bossShotList.All(pillar => (pillar.Position.X - boss.Position.X) * side > 200), 3000));
+            Assert.True(game.FramesUntil(() => boss.bossShotList.All(pillar => (pillar.Position.X - boss.Position.X) * side > 200), 3000));
             int column = game.Run(() => (int)boss.Position.X / 16 + (side > 0 ? 4 : -3));
-            output = ConsoleDuring(() =>
+            output = GameFixture.ConsoleDuring(() =>
             {
                 HitFrom(player, column, 96, side > 0 ? Facing.left : Facing.right, Moved(boss));
                 if (round == 2)
-                    Assert.True(WaitUntil(() => boss.BossState == Boss2Part1.State.Dead, 2000));
-                Frames(3);
+                    Assert.True(game.FramesUntil(() => boss.BossState == Boss2Part1.State.Dead, 2000));
+                game.Frames(3);
             });
         }
 
@@ -106,13 +105,6 @@ public class Boss1And2Tests
         });
     }
 
-    private Level Start(LevelNameEnum stage)
-    {
-        GameplayScreen screen = game.Show(() => new GameplayScreen(1, PlayerSelection.King, stage, GameModeType.BossRushMode, 0));
-        Frames(2);
-        return game.Run(() => (Level)typeof(GameplayScreen).GetField("level", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen));
-    }
-
     /// <summary>
     /// Puts the player on the surface of the given row, with its hitbox in the given column.
     /// </summary>
@@ -124,7 +116,7 @@ public class Boss1And2Tests
             player.DesiredPosition = player.Position;
             player.Velocity = Vector2.Zero;
         });
-        Frames(3);
+        game.Frames(3);
     }
 
     /// <summary>
@@ -151,7 +143,7 @@ public class Boss1And2Tests
                 player.Facing = facing;
                 player.ThrowEnemy();
             });
-            WaitUntil(() => player.carryingEnemy != null, 300);
+            game.FramesUntil(() => player.carryingEnemy != null, 300);
         }
         Assert.True(game.Run(hit));
     }
@@ -165,28 +157,6 @@ public class Boss1And2Tests
         Boss2Part1.State state = game.Run(() => boss.BossState);
         float x = game.Run(() => boss.Position.X);
         return () => boss.BossState != state || Math.Abs(boss.Position.X - x) > 100;
-    }
-
-    /// <summary>
-    /// Plays frames as the game loop does, which also lets MonoGame take back the voices of the
-    /// sounds that have ended (FrameworkDispatcher.Update; GameFixture.Frames leaves it out, and
-    /// a fight makes far more sounds than the 256 voices there are).
-    /// </summary>
-    private void Frames(int count)
-    {
-        game.Frames(count);
-        game.Run(() => FrameworkDispatcher.Update());
-    }
-
-    private bool WaitUntil(Func<bool> done, int frames)
-    {
-        for (int i = 0; i < frames; i += 5)
-        {
-            if (game.Run(done))
-                return true;
-            Frames(5);
-        }
-        return game.Run(done);
     }
 
     /// <summary>
@@ -208,21 +178,5 @@ public class Boss1And2Tests
             player.HandleInput(input, PlayerIndex.One);
         });
         Assert.True(player.SwitchingStage);
-    }
-
-    private static string ConsoleDuring(Action action)
-    {
-        TextWriter console = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(output);
-        try
-        {
-            action();
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        return output.ToString();
     }
 }

@@ -1,6 +1,9 @@
 using System.Collections.Concurrent;
 using CurseOfTheCrescentIsleDX;
+using CurseOfTheCrescentIsleDX.Common;
+using CurseOfTheCrescentIsleDX.LevelProcessing;
 using CurseOfTheCrescentIsleDX.ScreenManagerGroup;
+using CurseOfTheCrescentIsleDX.Screens;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -54,6 +57,7 @@ public sealed class GameFixture : IDisposable
             for (int i = 0; i < count; i++)
             {
                 var time = new GameTime(TimeSpan.FromMilliseconds(16 * i), TimeSpan.FromMilliseconds(16));
+                FrameworkDispatcher.Update();
                 Screens.Update(time);
                 Game.GraphicsDevice.Clear(Color.Black);
                 Screens.Draw(time);
@@ -121,6 +125,35 @@ public sealed class GameFixture : IDisposable
             Screens.AddScreen(shown, PlayerIndex.One);
             return shown;
         });
+    }
+
+    /// <summary>
+    /// Shows a stage of the shipped maps, as the modes start one, and gives its level.
+    /// </summary>
+    public Level Start(LevelNameEnum stage, GameModeType mode)
+    {
+        GameplayScreen screen = Show(() => new GameplayScreen(1, PlayerSelection.King, stage, mode, 0));
+        Frames(2);
+        return Field<Level>(screen, "level");
+    }
+
+    /// <summary>
+    /// What the console shows while the action runs.
+    /// </summary>
+    public static string ConsoleDuring(Action action)
+    {
+        TextWriter console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return output.ToString();
     }
 
     public void Dispose()

@@ -19,19 +19,12 @@ public class MapTests
         game.Hold();
     }
 
-    public static Level Start(GameFixture game, LevelNameEnum stage, GameModeType mode)
-    {
-        GameplayScreen screen = game.Show(() => new GameplayScreen(1, PlayerSelection.King, stage, mode, 0));
-        game.Frames(2);
-        return GameFixture.Field<Level>(screen, "level");
-    }
-
     [Fact]
     public void EveryShippedMapLoadsAndRuns()
     {
         string[] files = Directory.GetFiles(Path.Combine("Content", "Levels"), "*.tmx");
         Assert.Equal(42, files.Length);
-        Level level = Start(game, LevelNameEnum.Level1Update1, GameModeType.BossRushMode);
+        Level level = game.Start(LevelNameEnum.Level1Update1, GameModeType.BossRushMode);
         foreach (string file in files)
         {
             LevelNameEnum stage = Enum.Parse<LevelNameEnum>(Path.GetFileNameWithoutExtension(file));
@@ -60,7 +53,7 @@ public class MapTests
     public void TheDoorOfTheFirstStageLeadsOnAndContinueResumesThere()
     {
         File.Delete("SaveFile.sav");
-        Level level = Start(game, LevelNameEnum.Level1Update1, GameModeType.StoryMode);
+        Level level = game.Start(LevelNameEnum.Level1Update1, GameModeType.StoryMode);
         Event door = level.Events.First(e => e.EndTile);
         game.Run(() =>
         {

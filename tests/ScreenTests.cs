@@ -146,7 +146,7 @@ public class ScreenTests
 
         for (int i = 0; i < 4; i++)
             choose(26);
-        string output = SteamSingletonTests.ConsoleDuring(() =>
+        string output = GameFixture.ConsoleDuring(() =>
         {
             type("POOP");
             game.Frames(2);
@@ -167,7 +167,7 @@ public class ScreenTests
     [Fact]
     public void ThePauseMenuShowsTheStagePasswordAndResumes()
     {
-        Level level = MapTests.Start(game, LevelNameEnum.Level1Update1, GameModeType.BossRushMode);
+        Level level = game.Start(LevelNameEnum.Level1Update1, GameModeType.BossRushMode);
         game.Tap(Keys.Escape);
         PauseMenuScreen pause = game.Top<PauseMenuScreen>();
         Assert.Equal("HOME", GameFixture.Field<string>(pause, "code"));

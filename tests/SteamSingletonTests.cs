@@ -13,29 +13,10 @@ public class SteamSingletonTests
         this.game = game;
     }
 
-    /// <summary>
-    /// What the console shows while the action runs.
-    /// </summary>
-    public static string ConsoleDuring(Action action)
-    {
-        TextWriter console = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(output);
-        try
-        {
-            action();
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        return output.ToString();
-    }
-
     [Fact]
     public void AnAchievementSetTwiceIsStoredAndReportedOnce()
     {
-        string output = ConsoleDuring(() =>
+        string output = GameFixture.ConsoleDuring(() =>
         {
             game.Run(() =>
             {

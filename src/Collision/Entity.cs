@@ -680,6 +680,7 @@ namespace CurseOfTheCrescentIsleDX.Collision
         /// <returns>The hitbox in world coordinates</returns>
         public virtual Rectangle HitboxWorld()
         {
+            calculateHitboxWorldLocal();
             return hitboxWorldLocal;
         }
 

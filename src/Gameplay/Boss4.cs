@@ -181,7 +181,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                         else if (bossState == State.HugeHeadSpewing)
                         {
                             bossState = State.HugeHeadTakingDamage;
-                            Event hitter = (Event)entity;
+                            Event hitter = p.grabbingEnemy;
                             hitter.maxVelocity = Vector2.Zero;
                             // lastPhase starts at 3 and drops by one per skull hit; the spew phase
                             // uses it to pick the projectile (3 = drill, 2 = ice dude, otherwise

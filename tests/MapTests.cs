@@ -33,6 +33,9 @@ public class MapTests
             game.Frames(30);
             Assert.Equal(stage, level.Name);
             Assert.True(level.Player.Active, stage.ToString());
+            // Its song plays in a loop; the intro of the first stage plays once, then the song it leads to.
+            string song = ScreenManager.mapDictionary[stage].Root.Element("properties").Element("property").Attribute("value").Value;
+            Assert.True(ScreenManager.audioManager.IsSoundActive(song == "3 - Ruined City (Intro)" ? "4 - Ruined City" : song), song);
         }
     }
 

@@ -45,8 +45,9 @@ namespace CurseOfTheCrescentIsleDX.Common
         INVINCIBLE_GRAV_FLIP_TIMER = 16,
         /// <summary>
         /// Other names for event slots above: the disappearing delays are the life and scale
-        /// timers, the growth after death is the slot that starts at zero, and the hover and
-        /// coin bounce delays are the slots that start complete.
+        /// timers (900 and 500 ms), the growth after death is the slot that starts at zero, the
+        /// hover and coin bounce delays are the slots that start complete, and the coin drop
+        /// delay is the 500 ms death timer.
         /// </summary>
         DISAPPEAR_DELAY2 = 17,
         DISAPPEAR_DELAY3 = 18,

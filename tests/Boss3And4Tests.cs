@@ -1,4 +1,3 @@
-using System.Reflection;
 using CurseOfTheCrescentIsleDX;
 using CurseOfTheCrescentIsleDX.Common;
 using CurseOfTheCrescentIsleDX.Gameplay;
@@ -32,8 +31,8 @@ public class Boss3And4Tests
     {
         string output = Play(LevelNameEnum.Level3Part7, GameModeType.StoryMode, PlayerSelection.King, () =>
         {
-            Boss3 boss = (Boss3)typeof(Level).GetField("boss3", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(level);
-            Func<string> state = () => typeof(Boss3).GetField("bossState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(boss).ToString();
+            Boss3 boss = GameFixture.Field<Boss3>(level, "boss3");
+            Func<string> state = () => GameFixture.Field<object>(boss, "bossState", typeof(Boss3)).ToString();
             // Carrying the drill makes it rise out of the water at (8,47), splashing it.
             Carry(level.getFirstInstanceOf(EntityType.DRILL));
             Assert.True(Until(() => Enumerable.Range(8, 4).Any(x => level.getTile(x, 47).CurrentAnimation.Name == "WaterSplashing"), 200));
@@ -153,7 +152,7 @@ public class Boss3And4Tests
             Press(Keys.G);
             Assert.True(Until(() =>
             {
-                runTime = (int)typeof(GameplayScreen).GetField("speedRunMilliseconds", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
+                runTime = GameFixture.Field<int>(screen, "speedRunMilliseconds");
                 return boss.bossState == Boss4.State.Dying;
             }, 5));
         });
@@ -164,7 +163,7 @@ public class Boss3And4Tests
         List<string> pages = Global.cutsceneDictionary[cutscene].Where((entry, i) => i % 3 == 2)
             .Select(text => text.Replace(@"\n", "\n").Replace("--TIME--", string.Format("{0:D2}:{1:D2}:{2:D2}:{3:D3}", time.Hours, time.Minutes, time.Seconds, time.Milliseconds))).ToList();
         // For the boss rush and the speed run, the text holds the time of the run.
-        Assert.Equal(pages, (List<string>)typeof(CutsceneScreen).GetField("dialogueList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ending));
+        Assert.Equal(pages, GameFixture.Field<List<string>>(ending, "dialogueList"));
 
         game.Run(() => ending.HandleInput(Input(Keys.Enter)));
         game.Frames(2);
@@ -177,25 +176,23 @@ public class Boss3And4Tests
     /// </summary>
     private string Play(LevelNameEnum stage, GameModeType mode, PlayerSelection selection, Action fight)
     {
-        StringWriter output = new StringWriter();
-        TextWriter console = Console.Out;
-        Console.SetOut(output);
         Global.soundOff = true;
         try
         {
-            screen = game.Show(() => new GameplayScreen(1, selection, stage, mode, 0));
-            game.Frames(1);
-            level = (Level)typeof(GameplayScreen).GetField("level", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
-            player = level.Player;
-            fight();
-            Until(() => false, 3);
+            return GameFixture.ConsoleDuring(() =>
+            {
+                screen = game.Show(() => new GameplayScreen(1, selection, stage, mode, 0));
+                game.Frames(1);
+                level = GameFixture.Field<Level>(screen, "level");
+                player = level.Player;
+                fight();
+                Until(() => false, 3);
+            });
         }
         finally
         {
             Global.soundOff = false;
-            Console.SetOut(console);
         }
-        return output.ToString();
     }
 
     /// <summary>

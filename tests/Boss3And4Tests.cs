@@ -181,9 +181,8 @@ public class Boss3And4Tests
         {
             return GameFixture.ConsoleDuring(() =>
             {
-                screen = game.Show(() => new GameplayScreen(1, selection, stage, mode, 0));
-                game.Frames(1);
-                level = GameFixture.Field<Level>(screen, "level");
+                level = game.Start(stage, mode, selection);
+                screen = game.Top<GameplayScreen>();
                 player = level.Player;
                 fight();
                 Until(() => false, 3);

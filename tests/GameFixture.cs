@@ -128,13 +128,17 @@ public sealed class GameFixture : IDisposable
     }
 
     /// <summary>
-    /// Shows a stage of the shipped maps, as the modes start one, and gives its level.
+    /// Shows a stage of the shipped maps, as the modes start one, and gives its level, whose
+    /// chance from then on is the same in every run.
     /// </summary>
-    public Level Start(LevelNameEnum stage, GameModeType mode)
+    public Level Start(LevelNameEnum stage, GameModeType mode, PlayerSelection selection = PlayerSelection.King)
     {
-        GameplayScreen screen = Show(() => new GameplayScreen(1, PlayerSelection.King, stage, mode, 0));
+        GameplayScreen screen = Show(() => new GameplayScreen(1, selection, stage, mode, 0));
+        Level level = Field<Level>(screen, "level");
+        level.rand = new Random(1);
+        Global.random = new Random(1);
         Frames(2);
-        return Field<Level>(screen, "level");
+        return level;
     }
 
     /// <summary>

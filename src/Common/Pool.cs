@@ -57,7 +57,8 @@ namespace CurseOfTheCrescentIsleDX.Common
         /// </summary>
         public Resettable getAvailableObject()
         {
-            for (int i = index; i < _list.Count; ++i)
+            // Each entry is looked at once at most, so a pool with none free gives null.
+            for (int i = index, looked = 0; i < _list.Count && looked < _list.Count; ++i, ++looked)
             {
                 if (!_list[i].isActive())
                 {

@@ -1,5 +1,7 @@
 using System;
+using CurseOfTheCrescentIsleDX.Common;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 
 namespace CurseOfTheCrescentIsleDX.ScreenManagerGroup
 {
@@ -74,6 +76,19 @@ namespace CurseOfTheCrescentIsleDX.ScreenManagerGroup
         public virtual void HandleInput(InputState input) { }
 
         public virtual void Draw(GameTime gameTime) { }
+
+        /// <summary>
+        /// Writes the text at a place in the 320x180 view, scaled as the game is, fading with the
+        /// screen's transition.
+        /// </summary>
+        protected void DrawText(string text, Vector2 position)
+        {
+            SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, null, null, null,
+                Matrix.CreateScale(Global.CameraScale.X, Global.CameraScale.Y, 1));
+            spriteBatch.DrawString(ScreenManager.Font, text, position, Color.White * TransitionAlpha);
+            spriteBatch.End();
+        }
 
         /// <summary>
         /// Removes the screen at once when it has no fade off, else fades it off first.

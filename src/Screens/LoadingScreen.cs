@@ -1,7 +1,5 @@
-using CurseOfTheCrescentIsleDX.Common;
 using CurseOfTheCrescentIsleDX.ScreenManagerGroup;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 
 namespace CurseOfTheCrescentIsleDX.Screens
 {
@@ -45,11 +43,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
         {
             if (!loadingIsSlow)
                 return;
-            SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
-            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, null, null, null,
-                Matrix.CreateScale(Global.CameraScale.X, Global.CameraScale.Y, 1));
-            spriteBatch.DrawString(ScreenManager.Font, "LOADING...", new Vector2(240, 160), Color.White * TransitionAlpha);
-            spriteBatch.End();
+            DrawText("LOADING...", new Vector2(240, 160));
         }
     }
 }

@@ -1,8 +1,6 @@
 using System;
-using CurseOfTheCrescentIsleDX.Common;
 using CurseOfTheCrescentIsleDX.ScreenManagerGroup;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 
 namespace CurseOfTheCrescentIsleDX.Screens
 {
@@ -38,11 +36,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
         public override void Draw(GameTime gameTime)
         {
             ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 2 / 3);
-            SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
-            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, null, null, null,
-                Matrix.CreateScale(Global.CameraScale.X, Global.CameraScale.Y, 1));
-            spriteBatch.DrawString(ScreenManager.Font, message, new Vector2(20, 70), Color.White * TransitionAlpha);
-            spriteBatch.End();
+            DrawText(message, new Vector2(20, 70));
         }
     }
 }

@@ -1,7 +1,5 @@
-using CurseOfTheCrescentIsleDX.Common;
 using CurseOfTheCrescentIsleDX.LevelProcessing;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 
 namespace CurseOfTheCrescentIsleDX.Screens
 {
@@ -36,11 +34,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
             base.Draw(gameTime);
             if (code == "")
                 return;
-            SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
-            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, null, null, null,
-                Matrix.CreateScale(Global.CameraScale.X, Global.CameraScale.Y, 1));
-            spriteBatch.DrawString(ScreenManager.Font, "PASSWORD: " + code, new Vector2(130, 110), Color.White * TransitionAlpha);
-            spriteBatch.End();
+            DrawText("PASSWORD: " + code, new Vector2(130, 110));
         }
     }
 }

@@ -160,9 +160,18 @@ public sealed class GameFixture : IDisposable
         return output.ToString();
     }
 
+    /// <summary>
+    /// Presents the last frame before the game goes, as the game loop does after each draw:
+    /// Present waits until the software renderer has drawn it. Disposed with drawing still in
+    /// flight, Mesa's llvmpipe could wait for ever for a worker thread that had already ended.
+    /// </summary>
     public void Dispose()
     {
-        Run(() => Game.Dispose());
+        Run(() =>
+        {
+            Game.GraphicsDevice.Present();
+            Game.Dispose();
+        });
         work.CompleteAdding();
     }
 }

@@ -20,7 +20,7 @@ public class EventTests
     }
 
     /// <summary>
-    /// Starts a stage of the test's own: rows of '#' (wall, gid 2), '~' (water) and '.', and
+    /// Starts a stage of the test's own: rows of '#' (wall, gid 2), '~' (water), '=' (deep water) and '.', and
     /// events as (tile x, tile y, gid); the player starts in tile (px, py).
     /// </summary>
     public static Level Play(GameFixture game, string[] rows, int px, int py, params (int x, int y, int gid)[] events)
@@ -28,7 +28,7 @@ public class EventTests
         var tiles = new StringBuilder();
         foreach (string row in rows)
             foreach (char c in row)
-                tiles.Append("<tile gid=\"" + (c == '#' ? 2 : c == '~' ? 141 : 0) + "\"/>");
+                tiles.Append("<tile gid=\"" + (c == '#' ? 2 : c == '~' ? 141 : c == '=' ? 142 : 0) + "\"/>");
         var objects = new StringBuilder("<object x=\"" + px * 16 + "\" y=\"" + (py + 1) * 16 + "\"><properties><property name=\"startTile\" value=\"true\"/></properties></object>");
         foreach (var e in events)
             objects.Append("<object gid=\"" + e.gid + "\" x=\"" + e.x * 16 + "\" y=\"" + (e.y + 1) * 16 + "\"/>");
@@ -114,6 +114,30 @@ public class EventTests
         Assert.Equal(160, iceDude.Position.Y);
         for (int x = 11; x < 15; x++)
             Assert.Equal(CurseOfTheCrescentIsleDX.Collision.CollisionType.Impassable, level.getTile(x, 11).CollisionType);
+    }
+
+    [Fact]
+    public void APlayerWhoWalksOutOfDeepWaterIsNotHurtOnDryGround()
+    {
+        string[] pool =
+        {
+            "##########",
+            "#........#",
+            "#........#",
+            "#........#",
+            "#........#",
+            "#....===.#",
+            "##########",
+        };
+        Level level = Play(game, pool, 6, 4);
+        Player player = level.Player;
+        int health = player.Health;
+        Assert.True(player.WaterRippling);
+        game.Hold(Keys.A);
+        Assert.True(game.FramesUntil(() => player.Position.X < 48, 200));
+        game.Hold();
+        game.Frames(400);
+        Assert.Equal(health, player.Health);
     }
 
     [Fact]

@@ -53,6 +53,22 @@ public class MapTests
     }
 
     [Fact]
+    public void TheWarlocksTalkFromTheFloorBesideHimShowsTheDoor()
+    {
+        Level level = game.Start(LevelNameEnum.Level4Part5, GameModeType.StoryMode);
+        Event warlock = level.Events.First(e => e.Type == EntityType.WARLOCK);
+        Assert.True(level.hideDoor);
+        game.Hold(Keys.D);
+        Assert.True(game.FramesUntil(() => level.Player.HitboxWorld().Center.X >= warlock.HitboxWorld().Center.X, 300));
+        game.Hold(Keys.W);
+        Assert.True(game.FramesUntil(() => level.Player.Talking, 5));
+        game.Hold();
+        for (int i = 0; i < 500 && level.hideDoor; i++)
+            game.Tap(Keys.G);
+        Assert.False(level.hideDoor);
+    }
+
+    [Fact]
     public void TheDoorOfTheFirstStageLeadsOnAndContinueResumesThere()
     {
         File.Delete("SaveFile.sav");

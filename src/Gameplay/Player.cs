@@ -1203,6 +1203,7 @@ public class Player : PhysicsEntity, Resettable
             else if (isOnSomething && acceleration.Y > 0)
             {
                 Rectangle hB = HitboxWorld();
+                waterRippling = false;
                 // The tile just above the feet decides water effects. Shallow water ripples and
                 // currents push at ±550. Impassable tiles are ignored.
                 Vector2 tilePosition = Level.convertPositionToTilePosition(new Vector2(hB.Center.X, hB.Bottom - 5));

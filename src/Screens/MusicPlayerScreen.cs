@@ -18,7 +18,10 @@ namespace CurseOfTheCrescentIsleDX.Screens
         {
             for (int i = 0; i < tracks.Length; i++)
             {
-                MenuEntry entry = new MenuEntry(tracks[i], new Vector2(i < 9 ? 10 : 165, 20 + (i % 9) * 15));
+                // At 7 px a letter no two of the longest names fit side by side in 320 px: tracks 1-9
+                // and 10-17 stand in two columns, the last one on a row of its own beneath them.
+                bool last = i == tracks.Length - 1;
+                MenuEntry entry = new MenuEntry(tracks[i], new Vector2(i < 9 || last ? 10 : 180, 18 + (last ? 9 : i % 9) * 14));
                 entry.Selected += track_Selected;
                 MenuEntries.Add(entry);
             }

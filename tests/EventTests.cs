@@ -20,8 +20,8 @@ public class EventTests
     }
 
     /// <summary>
-    /// Starts a stage of the test's own: rows of '#' (wall, gid 2), '~' (water), '=' (deep water) and '.', and
-    /// events as (tile x, tile y, gid); the player starts in tile (px, py).
+    /// Starts a stage of the test's own: rows of '#' (wall, gid 2), '~' (water), '=' (deep water)
+    /// and '.', and events as (tile x, tile y, gid); the player starts in tile (px, py).
     /// </summary>
     public static Level Play(GameFixture game, string[] rows, int px, int py, params (int x, int y, int gid)[] events)
     {

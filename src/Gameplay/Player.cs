@@ -1204,8 +1204,8 @@ public class Player : PhysicsEntity, Resettable
             {
                 Rectangle hB = HitboxWorld();
                 waterRippling = false;
-                // The tile just above the feet decides water effects. Shallow water ripples and
-                // currents push at ±550. Impassable tiles are ignored.
+                // The tile just above the feet decides water effects. Deep water ripples (any other
+                // footing ends it) and currents push at ±550. Impassable tiles are ignored.
                 Vector2 tilePosition = Level.convertPositionToTilePosition(new Vector2(hB.Center.X, hB.Bottom - 5));
                 Entity tileUnderFeet = Level.getTile((int)tilePosition.X, (int)tilePosition.Y);
                 if (tileUnderFeet != null && tileUnderFeet.CollisionType != CollisionType.Impassable)

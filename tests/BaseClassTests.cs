@@ -35,6 +35,30 @@ public class TimerCustomTests
     }
 }
 
+public class PoolTests
+{
+    private class Item : Resettable
+    {
+        public bool Active;
+        public void SoftReset() { }
+        public bool isActive() { return Active; }
+    }
+
+    [Fact]
+    public void AFreeEntryBeforeTheCursorIsFoundAfterTheSearchWraps()
+    {
+        var pool = new Pool<Item>(3);
+        var items = new[] { new Item(), new Item(), new Item() };
+        foreach (Item item in items)
+            pool.Add(item);
+        Assert.Same(items[0], pool.getAvailableObject());   // the cursor moves on to entry 1
+        items[1].Active = items[2].Active = true;
+        Assert.Same(items[0], pool.getAvailableObject());
+        items[0].Active = true;
+        Assert.Null(pool.getAvailableObject());
+    }
+}
+
 public class RectangleExtensionsTests
 {
     [Theory]
@@ -85,6 +109,21 @@ public class AnimatedSpriteTests
             sprite.SwitchAnimation("boss2Dies");
             Assert.Equal(0, sprite.CurrentAnimation.CurrentFrameIndex);
             Assert.Equal(Global.frameDictionary[FrameType.Boss2State4_1].TextureLocation, sprite.SourceRectangle);
+        });
+    }
+
+    [Fact]
+    public void AnAnimationThatNeitherLoopsNorHoldsStopsAtItsFirstFrameAfterItsLast()
+    {
+        game.Run(() =>
+        {
+            var sprite = new AnimatedSprite(Vector2.Zero, game.Screens.SpriteSheet, Animation.getAnimation("boss2MoveLeft"));
+            sprite.CurrentAnimation.Looped = false;
+            sprite.CurrentAnimation.Start();
+            for (int i = 0; i <= sprite.CurrentAnimation.FrameCount; i++)
+                sprite.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(160)));
+            Assert.Equal(0, sprite.CurrentAnimation.CurrentFrameIndex);
+            Assert.Equal(Global.frameDictionary[FrameType.Boss2State2_1].TextureLocation, sprite.SourceRectangle);
         });
     }
 }

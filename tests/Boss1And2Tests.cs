@@ -56,6 +56,28 @@ public class Boss1And2Tests
     }
 
     [Fact]
+    public void EachRockPhaseOfBoss1WarnsWithPebblesBeforeTheStalactitesFall()
+    {
+        Level level = game.Start(LevelNameEnum.BossRoom1, GameModeType.BossRushMode);
+        Boss1 boss = game.Run(() => level.Events.OfType<Boss1>().Single());
+        Stand(level.Player, 40, 23);
+        for (int phase = 0; phase < 2; phase++)
+        {
+            game.Run(() =>
+            {
+                level.removeAllInstancesOf(EntityType.PEBBLE);
+                level.removeAllInstancesOf(EntityType.STALACTITE);
+                GameFixture.SetField(boss, "bossState", Boss1.State.Dropping_Rocks);
+            });
+            Assert.True(game.FramesUntil(() => level.getFirstInstanceOf(EntityType.PEBBLE) != null || level.getFirstInstanceOf(EntityType.STALACTITE) != null, 300));
+            Assert.Null(game.Run(() => level.getFirstInstanceOf(EntityType.STALACTITE)));
+            // The phase's time runs out, and the eye is shown.
+            game.Run(() => GameFixture.Field<TimerCustom>(boss, "droppingRocksTimer").ForceComplete());
+            Assert.True(game.FramesUntil(() => GameFixture.Field<Boss1.State>(boss, "bossState") == Boss1.State.Presenting_Eye, 2));
+        }
+    }
+
+    [Fact]
     public void Boss2FallsToIceInItsThreeShapesAndItsDoorOpens()
     {
         Level level = game.Start(LevelNameEnum.BossRushLevel2Part6, GameModeType.BossRushMode);

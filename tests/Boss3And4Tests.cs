@@ -170,6 +170,23 @@ public class Boss3And4Tests
         Assert.Contains(game.Run(() => game.Screens.GetScreens()), s => s is PressStartScreen);
     }
 
+    [Fact]
+    public void ADrillThatLandsOnBoss4sHeadInTheSecondLegPhaseStartsItsDamage()
+    {
+        Play(LevelNameEnum.BossRushLevel4Part7, GameModeType.BossRushMode, PlayerSelection.King, () =>
+        {
+            Boss4 boss = level.boss4;
+            game.Run(() =>
+            {
+                boss.bossState = Boss4.State.LegLessAttacking2;
+                boss.hitTop(level.spawnEvent(boss.Position, EntityType.DRILL));
+            });
+            Assert.Equal(Boss4.State.LegLessTakingDamage, boss.bossState);
+            Assert.Null(level.getFirstInstanceOf(EntityType.DRILL));
+            Assert.True(Until(() => boss.bossState == Boss4.State.HugeHeadSpewing, 300));
+        });
+    }
+
     /// <summary>
     /// Starts the stage with the sound off (the test runs faster than the sounds end) and runs the
     /// fight, returning what the game printed meanwhile.

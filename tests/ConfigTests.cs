@@ -37,6 +37,9 @@ public class ConfigTests
             Assert.False(frame.TextureLocation.IsEmpty, name);
             Assert.True(frame.TextureLocation.Right <= 2048 && frame.TextureLocation.Bottom <= 2048, name);
         }
+        // A figure drawn by its tile number gets the frame of its underscored name.
+        foreach (FrameType figure in new[] { FrameType._996, FrameType._2190, FrameType._2579, FrameType._16375 })
+            Assert.Equal(Global.frameDictionary[figure].TextureLocation, Frame.getRectangle(figure.ToString().Substring(1)));
     }
 
     [Fact]

@@ -1,3 +1,6 @@
+using System.Globalization;
+using System.Xml.Linq;
+using CurseOfTheCrescentIsleDX.Collision;
 using CurseOfTheCrescentIsleDX.Common;
 using CurseOfTheCrescentIsleDX.Gameplay;
 using CurseOfTheCrescentIsleDX.Gameplay.Effects;
@@ -91,5 +94,64 @@ public class MapTests
         GameplayScreen resumed = game.Top<GameplayScreen>();
         Assert.Equal(LevelNameEnum.Level1Tower, GameFixture.Field<Level>(resumed, "level").Name);
         File.Delete("SaveFile.sav");
+    }
+
+    [Fact]
+    public void BeyondTheMapTheSidesAreSolidAndAboveAndBelowAreOpen()
+    {
+        Level level = game.Start(LevelNameEnum.Level1Update1, GameModeType.StoryMode);
+        game.Run(() =>
+        {
+            Assert.Equal(CollisionType.Impassable, level.getTile(-1, 3).CollisionType);
+            foreach (int row in new[] { -1, level.Height })
+            {
+                Entity outside = level.getTile(5, row);
+                Assert.Equal(CollisionType.Passable, outside.CollisionType);
+                Assert.Equal(new Point(80, row * 16), outside.HitboxWorld().Location);
+            }
+        });
+    }
+
+    [Fact]
+    public void TheCameraComesToRestWithThePlayerInTheMiddleAsANewStagePlacesIt()
+    {
+        string[] wide = Enumerable.Range(0, 12).Select(y => y < 11 ? "#" + new string('.', 58) + "#" : new string('#', 60)).ToArray();
+        Level level = EventTests.Play(game, wide, 3, 9);
+        Player player = level.Player;
+        // Moved right, the view follows from the left.
+        game.Run(() =>
+        {
+            player.Position = new Vector2(30 * 16, player.Position.Y);
+            player.DesiredPosition = player.Position;
+        });
+        game.Frames(200);
+        // The player's position plus a tile, less half the 320-wide view; at the foot of the
+        // 192-high stage, a 180-high view stops 12 px down.
+        Vector2 middle = game.Run(() => new Vector2((int)(player.Position.X + 16 - 160), 12));
+        Assert.Equal(middle, game.Run(() => level.Camera.offSet));
+        game.Run(() => level.Camera.SetForNewStage(player));
+        Assert.Equal(middle, game.Run(() => level.Camera.offSet));
+    }
+
+    [Fact]
+    public void AnEventsLayerIsReadWithADotWhateverTheCulture()
+    {
+        ScreenManager.mapDictionary[LevelNameEnum.PQTestStage] = XDocument.Parse("<map width=\"3\" height=\"3\"><layer><data>" +
+            string.Concat(Enumerable.Repeat("<tile gid=\"0\"/>", 9)) + "</data></layer><objectgroup>" +
+            "<object x=\"16\" y=\"32\"><properties><property name=\"startTile\" value=\"true\"/></properties></object>" +
+            "<object gid=\"" + (int)EntityType.MOBYM + "\" x=\"0\" y=\"32\"><properties><property name=\"layer\" value=\"0.25\"/></properties></object>" +
+            "</objectgroup></map>");
+        CultureInfo culture = game.Run(() => CultureInfo.CurrentCulture);
+        try
+        {
+            game.Run(() => CultureInfo.CurrentCulture = new CultureInfo("de-DE"));   // comma decimals, dotted thousands
+            GameplayScreen screen = game.Show(() => new GameplayScreen(1, PlayerSelection.King, LevelNameEnum.PQTestStage, GameModeType.BossRushMode, 0));
+            Level level = GameFixture.Field<Level>(screen, "level");
+            Assert.Equal(0.25f, game.Run(() => level.Events.First(e => e.Type == EntityType.MOBYM).Layer));
+        }
+        finally
+        {
+            game.Run(() => CultureInfo.CurrentCulture = culture);
+        }
     }
 }

@@ -413,9 +413,9 @@ namespace CurseOfTheCrescentIsleDX.Collision {
                                 entity.Position = entity.DesiredPosition;
                                 entity.PreviousBottom = bounds.Bottom;
                                 // Returning here skips the voting below. Any impassable depths
-                                // gathered so far are dropped for this pass. Because the recursion
-                                // at the end is skipped too, doAgain stays as it was for the next
-                                // call.
+                                // gathered so far are dropped for this pass. The recursion at the
+                                // end is skipped too, so doAgain is set back for the next entity.
+                                doAgain = true;
                                 return;
                             }
                         } else if(entity.Acceleration.Y < 0) {
@@ -425,6 +425,7 @@ namespace CurseOfTheCrescentIsleDX.Collision {
                                 handleHitCallbacks(entity, tile, Math.Abs(depth.X), Math.Abs(depth.Y));
                                 entity.Position = entity.DesiredPosition;
                                 entity.PreviousBottom = bounds.Bottom;
+                                doAgain = true;
                                 return;
                             }
                         }
@@ -525,10 +526,10 @@ namespace CurseOfTheCrescentIsleDX.Collision {
                                     return;
                                 }
                                 ScreenManager.steamSingleton.setAchievement(Achievement.ACH_GHOST);
-                                // Position parity chooses the ghost: an even X spawns GHOST_MAN
+                                // Position parity chooses the ghost: an even whole X spawns GHOST_MAN
                                 // and an odd X spawns GHOST_WOMAN. CARFEE always spawns GHOST_MAN.
                                 // The ghost appears 32 px above the exit point.
-                                if(entity.Position.X % 2 == 0 || entity.Type == EntityType.CARFEE) {
+                                if((int)entity.Position.X % 2 == 0 || entity.Type == EntityType.CARFEE) {
                                     level.spawnEvent(entity.Position + new Vector2(0, -32), EntityType.GHOST_MAN);
                                     if(entity.Type == EntityType.CARFEE) {
                                         ScreenManager.steamSingleton.setAchievement(Achievement.ACH_CARFEE_DEATH);

@@ -116,9 +116,11 @@ namespace CurseOfTheCrescentIsleDX.Common
 
             // Moves part of the way toward the target each frame, which gives the smooth follow; a
             // larger percent follows more tightly.
-            offSet = Vector2.SmoothStep(previosOffSet, new Vector2(tempX, tempY), CAMERA_INTERPOLATE_PERCENT);
-            // Cut to whole pixels so tiles are drawn on exact pixel positions.
-            offSet = new Vector2((int)offSet.X, (int)offSet.Y);
+            offSet = Vector2.SmoothStep(previosOffSet, new Vector2((int)tempX, (int)tempY), CAMERA_INTERPOLATE_PERCENT);
+            // Rounded to whole pixels toward the whole-pixel target, so tiles are drawn on exact
+            // pixel positions and a step of less than a pixel still reaches the target.
+            offSet = new Vector2(offSet.X > previosOffSet.X ? (float)Math.Ceiling(offSet.X) : (float)Math.Floor(offSet.X),
+                                 offSet.Y > previosOffSet.Y ? (float)Math.Ceiling(offSet.Y) : (float)Math.Floor(offSet.Y));
 
 
             viewPort = new Rectangle(Math.Abs((int)offSet.X),
@@ -144,17 +146,17 @@ namespace CurseOfTheCrescentIsleDX.Common
 
         public void SetForNewStage(Player player)
         {
-            // Unlike Update, this jumps straight to the target with no smoothing and clamps with
-            // Min and Max against negated bounds.
-            offSet.X = Global.ScreenWidth * HORIZONTAL_SCREEN_MOVE_PERCENT
-                                  - player.Position.X - Global.TileSizeX;
-            offSet.X = MathHelper.Min(offSet.X, minimums.X);
-            offSet.X = MathHelper.Max(offSet.X, Global.ScreenWidth - maximums.X);
+            // Unlike Update, this jumps straight to the target with no smoothing. The target and
+            // its bounds are Update's.
+            offSet.X = -1 * (Global.ScreenWidth * HORIZONTAL_SCREEN_MOVE_PERCENT
+                                  / scale.X - player.Position.X - Global.TileSizeX);
+            offSet.X = MathHelper.Min(offSet.X, (maximums.X - Global.ScreenWidth) / scale.X);
+            offSet.X = MathHelper.Max(offSet.X, minimums.X);
 
-            offSet.Y = Global.ScreenHeight * VERTICAL_SCREEN_MOVE_PERCENT
-                                   - player.Position.Y - Global.TileSizeY;
-            offSet.Y = MathHelper.Min(offSet.Y, minimums.Y);
-            offSet.Y = MathHelper.Max(offSet.Y, Global.ScreenHeight - maximums.Y);
+            offSet.Y = -1 * (Global.ScreenHeight * VERTICAL_SCREEN_MOVE_PERCENT
+                                   / scale.Y - player.Position.Y - Global.TileSizeY);
+            offSet.Y = MathHelper.Min(offSet.Y, (maximums.Y - Global.ScreenHeight) / scale.Y);
+            offSet.Y = MathHelper.Max(offSet.Y, minimums.Y);
 
             viewPort = new Rectangle(Math.Abs((int)offSet.X),
                                      Math.Abs((int)offSet.Y),

@@ -116,7 +116,7 @@ namespace CurseOfTheCrescentIsleDX.Common
                 // A word that would push the line past the box width, minus the left and right
                 // offsets, starts a new line. A single word wider than the box still ends up alone
                 // on its own over-wide line.
-                if (gameFont.MeasureString(line + word).Length() > dialogueBox.Width - dialogueOffset.X * 2)
+                if (gameFont.MeasureString(line + word).X > dialogueBox.Width - dialogueOffset.X * 2)
                 {
                     returnString = returnString + line + '\n';
                     line = String.Empty;

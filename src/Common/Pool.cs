@@ -74,9 +74,8 @@ namespace CurseOfTheCrescentIsleDX.Common
                     index = index % _list.Count;
                     if (index == 0)
                     {
-                        // The loop's ++i runs next, so after wrapping the scan resumes at entry 1,
-                        // not 0.
-                        i = 0;
+                        // The loop's ++i runs next, so after wrapping the scan resumes at entry 0.
+                        i = -1;
                     }
                 }
             }

@@ -240,13 +240,15 @@ namespace CurseOfTheCrescentIsleDX.Gameplay {
 
 
                     droppingRocksTimer.Update(gameTime.ElapsedGameTime.Milliseconds);
-                    // When the 25000 ms phase ends, spikeDropTimer is reset so the next rock phase
-                    // starts a full 3000 ms cycle.
+                    // When the 25000 ms phase ends, spikeDropTimer and the pebbles are reset so the
+                    // next rock phase starts a full 3000 ms cycle with its pebble warning.
                     if (droppingRocksTimer.Done)
                     {
                         droppingRocksTimer.Reset();
                         bossState = State.Presenting_Eye;
                         spikeDropTimer.Reset();
+                        pebbleTimer.Reset();
+                        pebblesDone = false;
                         break;
                     }
                     spikeDropTimer.Update(gameTime.ElapsedGameTime.Milliseconds);

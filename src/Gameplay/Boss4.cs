@@ -228,11 +228,10 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                     {
                         bossState = State.ArmLessTakingDamage;
                     }
-                    else if (bossState == State.LegLessAttacking1)
+                    else if (bossState == State.LegLessAttacking1 || bossState == State.LegLessAttacking2)
                     {
-                        // A drill on top during LegLessAttacking1 goes straight to spewing and
-                        // skips LegLessTakingDamage, unlike the side and bottom hits.
-                        bossState = State.HugeHeadSpewing;
+                        Level.removeAllInstancesOfWithSmoke(EntityType.DRILL);
+                        bossState = State.LegLessTakingDamage;
                     }
                     else if (bossState == State.HugeHeadSpewing)
                     {

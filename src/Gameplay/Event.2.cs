@@ -211,6 +211,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                         // If the collision sent the other enemy back to the player, that state is
                         // kept rather than overwritten.
                         otherEnemy.SwitchPickupGrabState(tempMyPrvMe);
+                        otherEnemy.previousPickupGrabState = tempMyPrvMeOtherPickupState;
                     }
                 }
             }

@@ -19,14 +19,14 @@ namespace CurseOfTheCrescentIsleDX.Gameplay {
 
             Event entity = Level.spawnEvent(this.position, EntityType.DYING_DOPPELGANGER, spriteEffects);
             entity.SwitchAnimation(CurrentAnimation.Name);
-            // A push of 0.5 gives 50 here and 100 for the other copy. Outside unchecked code, the
-            // sbyte cast keeps only the low byte, so products outside -128..127 wrap.
-            entity.spawnVelocity = ((sbyte)(resultPushVelo * 100f));
+            // A push of 0.5 gives 50 here and 100 for the other copy. Products outside -128..127
+            // are held at the nearest end of the sbyte range, so the direction is kept.
+            entity.spawnVelocity = ((sbyte)MathHelper.Clamp(resultPushVelo * 100f, sbyte.MinValue, sbyte.MaxValue));
             entity.RotateAmount = MathHelper.ToRadians( 20 );
 
             Event entity2 = Level.spawnEvent(p.position, EntityType.DYING_DOPPELGANGER, p.spriteEffects);
             entity2.SwitchAnimation(p.CurrentAnimation.Name);
-            entity2.spawnVelocity = ((sbyte)(resultPushVelo * 200f));
+            entity2.spawnVelocity = ((sbyte)MathHelper.Clamp(resultPushVelo * 200f, sbyte.MinValue, sbyte.MaxValue));
             entity2.RotateAmount = MathHelper.ToRadians( 20 );
 
             if (this.pickupGrabState == PickupGrabState.Thrown || this.previousPickupGrabState == PickupGrabState.Thrown) {

@@ -923,6 +923,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                             else if (position.X < 0 || position.X > Level.Width * Global.TileSizeX)
                             {
                                 position.X = Level.rand.Next(3 * Global.TileSizeX, (Level.Width - 2) * Global.TileSizeX);
+                                desiredPosition = position;
                             }
                             position = desiredPosition;
                             updateTimer(TimerNameType.RAIN_TIMER, gameTime.ElapsedGameTime.Milliseconds);

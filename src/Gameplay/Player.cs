@@ -2158,6 +2158,7 @@ public class Player : PhysicsEntity, Resettable
             if (!switchingStage)
             {
                 health -= 1;
+                tookDamage = true;
                 if (LevelTransitionManager.isEcho(Level.Name))
                     ScreenManager.audioManager.PlaySound("DamageNew 1 echo");
                 else

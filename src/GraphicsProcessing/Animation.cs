@@ -85,17 +85,17 @@ namespace CurseOfTheCrescentIsleDX.GraphicsProcessing
             // shows its frame once and stops itself in the branch below.
             if (started && frameCount > 1)
             {
-                // animationMultiplier is truncated to an int first: 1.9 counts as 1, and anything
-                // under 1 gives zero elapsed time.
-                frameList[currentFrameIndex].Update(milliseconds * (int)animationMultiplier);
+                // The elapsed time is scaled by animationMultiplier: 2 runs twice as fast, 0.5 at half
+                // speed.
+                frameList[currentFrameIndex].Update((int)(milliseconds * animationMultiplier));
 
                 if (frameList[currentFrameIndex].Done())
                 {
                     frameList[currentFrameIndex].Timer.Reset();
                     currentFrameIndex++;
 
-                    // Past the end, looped and plain animations both restart at frame 0. Only
-                    // holdLastFrame stays on the last frame, with its time cleared.
+                    // Past the end, a looped animation restarts at frame 0, holdLastFrame stays on
+                    // the last frame with its time cleared, and a plain one stops back at frame 0.
                     if (currentFrameIndex >= frameCount)
                     {
                         if (looped)
@@ -106,7 +106,10 @@ namespace CurseOfTheCrescentIsleDX.GraphicsProcessing
                             frameList[currentFrameIndex].CurrentMilliseconds = 0;
                         }
                         else
+                        {
                             currentFrameIndex = 0;
+                            started = false;
+                        }
                     }
                     // needed to change the actual frame for rendering.
                     parentSprite.SourceRectangle = frameList[currentFrameIndex].TextureLocation;

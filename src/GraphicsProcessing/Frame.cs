@@ -62,8 +62,9 @@ namespace CurseOfTheCrescentIsleDX.GraphicsProcessing
             }
         }
         /// <summary>
-        /// Resolves a name to a sheet rectangle: FrameType names come from the frame dictionary,
-        /// numbers are tile indexes.
+        /// Resolves a name to a sheet rectangle: FrameType names come from the frame dictionary, a
+        /// number with an underscored FrameType (996 for _996) from that frame, other numbers are
+        /// tile indexes.
         /// </summary>
         public static Rectangle getRectangle(string name)
         {
@@ -77,6 +78,7 @@ namespace CurseOfTheCrescentIsleDX.GraphicsProcessing
             }
             if (Enum.IsDefined(typeof(FrameType), "_" + name))
             {
+                result = (FrameType)Enum.Parse(typeof(FrameType), "_" + name);
                 if (Global.frameDictionary.ContainsKey(result))
                     return Global.frameDictionary[result].textureLocation;
             }
@@ -110,8 +112,8 @@ namespace CurseOfTheCrescentIsleDX.GraphicsProcessing
             return toReturn;
         }
         /// <summary>
-        /// Display time for a named frame from the dictionary; unknown or numeric names get the 256
-        /// ms default.
+        /// Display time for a named frame from the dictionary (a number by its underscored name);
+        /// unknown or other numeric names get the 256 ms default.
         /// </summary>
         public static ushort getMilliseconds(string name)
         {
@@ -123,6 +125,7 @@ namespace CurseOfTheCrescentIsleDX.GraphicsProcessing
             }
             if (Enum.IsDefined(typeof(FrameType), "_" + name))
             {
+                result = (FrameType)Enum.Parse(typeof(FrameType), "_" + name);
                 if (Global.frameDictionary.ContainsKey(result))
                     return Global.frameDictionary[result].timer.MaxMilliseconds;
             }

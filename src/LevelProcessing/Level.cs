@@ -625,9 +625,9 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
             }
             if (gameModeType == GameModeType.StoryMode)
             {
-                TextWriter tw;
-                // Errors while writing the save are swallowed. A failed save never interrupts the
-                // stage change.
+                TextWriter tw = null;
+                // Errors while writing the save are swallowed, and the file is closed. A failed
+                // save never interrupts the stage change.
                 try
                 {
                     tw = new StreamWriter("SaveFile.sav");
@@ -646,6 +646,10 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
                 }
                 catch (Exception)
                 {
+                }
+                finally
+                {
+                    tw?.Close();
                 }
             }
             name = warpLocation.LevelName;
@@ -1082,10 +1086,11 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
                                     break;
                                 case "layer":
                                     double layer;
-                                    double.TryParse(property.Attribute("value").Value, out layer);
-                                    // If the first parse gives 0, the value is parsed again with
-                                    // the dot changed to a comma. This covers cultures that use a
-                                    // comma as the decimal separator. A real layer of 0 just
+                                    double.TryParse(property.Attribute("value").Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out layer);
+                                    // The value is read with a dot as the decimal separator in
+                                    // every culture. If that gives 0, it is read again in the
+                                    // culture's own format with the dot changed to a comma, which
+                                    // covers a value written with a comma. A real layer of 0 just
                                     // parses to 0 again.
                                     if (layer == 0) double.TryParse(property.Attribute("value").Value.Replace(".", ","), out layer);
                                     levelEvent.Layer = (float)layer;
@@ -1308,13 +1313,12 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
                     solidBlockTile.calculateHitboxWorldLocal();
                     return solidBlockTile;
                 }
-                // For a row outside the map, passableBlockTile gets its position and hitbox set,
-                // but solidBlockTile is what gets returned.
+                // A row above or below the map is open: passableBlockTile, placed there.
                 if (y < 0 || y >= height)
                 {
                     passableBlockTile.Position = new Vector2(x * Global.TileSizeX, y * Global.TileSizeY);
                     passableBlockTile.calculateHitboxWorldLocal();
-                    return solidBlockTile;
+                    return passableBlockTile;
                 }
                 // This is reached only when x and y are both in range, and the first branch has
                 // already covered that case.
@@ -1627,8 +1631,9 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
                         {
                             alwaysRenderTiles.Add(testTile);
                         }
-                        // Out-of-range neighbours come back as solidBlockTile. That tile is not a
-                        // water tile, so the flood stops at the map edge.
+                        // Out-of-range neighbours come back as solidBlockTile or
+                        // passableBlockTile. Neither is a water tile, so the flood stops at the map
+                        // edge.
                         cascadeFreezing(getTile((int)tilePosition.X + 1, (int)tilePosition.Y));
                         cascadeFreezing(getTile((int)tilePosition.X - 1, (int)tilePosition.Y));
                         cascadeFreezing(getTile((int)tilePosition.X, (int)tilePosition.Y + 1));
@@ -1811,10 +1816,13 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
                             //looking through all the opening animations....
                             openedDoor = true;
                         }
-                        // This runs on every tile in view, not only doors, so any looping tile
-                        // animation on screen stops looping after a door opens.
-                        tileReference.CurrentAnimation.HoldLastFrame = true;
-                        tileReference.CurrentAnimation.Looped = false;
+                        // Only the opening doors play once and hold their last frame; other
+                        // tiles in view, such as water, go on looping.
+                        if (tileReference.CurrentAnimation.Name.Contains("Opening"))
+                        {
+                            tileReference.CurrentAnimation.HoldLastFrame = true;
+                            tileReference.CurrentAnimation.Looped = false;
+                        }
                     }
                 }
             }

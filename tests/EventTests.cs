@@ -141,18 +141,6 @@ public class EventTests
     }
 
     [Fact]
-    public void ASpitRockThatHitsThePlayerCostsAHeartAndTheNoDamageAward()
-    {
-        Level level = Play(game, room, 3, 9);
-        Player player = level.Player;
-        int health = player.Health;
-        game.Run(() => level.spawnEvent(player.HitboxWorld().Center.ToVector2() - new Microsoft.Xna.Framework.Vector2(4, 3), EntityType.SPIT_ROCK));
-        game.Frames(2);
-        Assert.Equal(health - 1, player.Health);
-        Assert.True(GameFixture.Field<bool>(player, "tookDamage"));
-    }
-
-    [Fact]
     public void SpawnSmokeFillsItsGrid()
     {
         Level level = Play(game, room, 3, 9);

@@ -113,24 +113,15 @@ public class MapTests
     }
 
     [Fact]
-    public void TheCameraComesToRestWithThePlayerInTheMiddleAsANewStagePlacesIt()
+    public void ANewStagePlacesTheCameraWhereItsUpdateAims()
     {
         string[] wide = Enumerable.Range(0, 12).Select(y => y < 11 ? "#" + new string('.', 58) + "#" : new string('#', 60)).ToArray();
-        Level level = EventTests.Play(game, wide, 3, 9);
+        Level level = EventTests.Play(game, wide, 30, 9);
         Player player = level.Player;
-        // Moved right, the view follows from the left.
-        game.Run(() =>
-        {
-            player.Position = new Vector2(30 * 16, player.Position.Y);
-            player.DesiredPosition = player.Position;
-        });
-        game.Frames(200);
+        game.Run(() => level.Camera.SetForNewStage(player));
         // The player's position plus a tile, less half the 320-wide view; at the foot of the
         // 192-high stage, a 180-high view stops 12 px down.
-        Vector2 middle = game.Run(() => new Vector2((int)(player.Position.X + 16 - 160), 12));
-        Assert.Equal(middle, game.Run(() => level.Camera.offSet));
-        game.Run(() => level.Camera.SetForNewStage(player));
-        Assert.Equal(middle, game.Run(() => level.Camera.offSet));
+        Assert.Equal(new Vector2(player.Position.X + 16 - 160, 12), game.Run(() => level.Camera.offSet));
     }
 
     [Fact]

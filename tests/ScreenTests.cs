@@ -1,5 +1,6 @@
 using CurseOfTheCrescentIsleDX;
 using CurseOfTheCrescentIsleDX.Common;
+using CurseOfTheCrescentIsleDX.GraphicsProcessing;
 using CurseOfTheCrescentIsleDX.LevelProcessing;
 using CurseOfTheCrescentIsleDX.ScreenManagerGroup;
 using CurseOfTheCrescentIsleDX.Screens;
@@ -33,9 +34,25 @@ public class ScreenTests
 
         game.Tap(Keys.Space);
         game.Frames(3);
+        Assert.IsType<PressStartScreen>(game.Top<GameScreen>());   // the start timer runs first
 
-        Assert.IsType<MainMenuScreen>(game.Top<GameScreen>());
+        Assert.True(game.FramesUntil(() => game.Screens.GetScreens().Last() is MainMenuScreen, 400));
         Assert.True(ScreenManager.audioManager.IsSoundActive("1 - Title Screen"));
+    }
+
+    [Fact]
+    public void StartOnTheTitleFadesItAndOpensTheLogoBeforeTheMenu()
+    {
+        PressStartScreen title = game.Show(() => new PressStartScreen());
+        Assert.True(game.FramesUntil(() => GameFixture.Field<TimerCustom>(title, "animationTimer").CurrentMilliseconds > DefaultSettings.TEN_SECOND_LENGTH, 700));
+
+        game.Tap(Keys.Space);
+        int logoWidth = game.Run(() => GameFixture.Field<AnimatedSprite>(title, "logo").SourceRectangle.Width);
+        Assert.True(game.FramesUntil(() => GameFixture.Field<Rectangle>(title, "logoRectangle").Width >= logoWidth, 300));
+        Assert.Equal(0, game.Run(() => GameFixture.Field<List<AnimatedSprite>>(title, "sprites")[0].Color.R));
+        Assert.IsType<PressStartScreen>(game.Top<GameScreen>());
+
+        Assert.True(game.FramesUntil(() => game.Screens.GetScreens().Last() is MainMenuScreen, 400));
     }
 
     [Fact]
@@ -51,6 +68,25 @@ public class ScreenTests
         game.Tap(Keys.G, Keys.Space);
         Assert.True(GameFixture.Field<bool>(game.Game, "_shouldExit", typeof(Game)));
         GameFixture.SetField(game.Game, "_shouldExit", false, typeof(Game));
+    }
+
+    [Fact]
+    public void ContinueStartsAOnePlayerSaveWithOnePlayerWhateverTheToggle()
+    {
+        File.WriteAllLines("SaveFile.sav", new[] { "Level1Update1 King StoryMode 5" });
+        try
+        {
+            game.Show(() => new MainMenuScreen());
+            game.Tap(Keys.S, Keys.S, Keys.Space);   // PLAYERS: 2
+            game.Tap(Keys.W, Keys.Space);           // CONTINUE
+            game.Frames(3);
+            GameplayScreen gameplay = game.Top<GameplayScreen>();
+            Assert.Equal(1, GameFixture.Field<int>(gameplay, "numberOfPlayers"));
+        }
+        finally
+        {
+            File.Delete("SaveFile.sav");
+        }
     }
 
     [Fact]
@@ -86,6 +122,7 @@ public class ScreenTests
         {
             down(2);                      // 1-Jump
             game.Tap(Keys.Enter);         // arms it
+            Assert.Equal(Keys.Space, Global.jumpKeyPlayer1);   // kept while the entry waits
             game.Hold(Keys.K);
             game.Frames(1);
             game.Hold();
@@ -97,6 +134,19 @@ public class ScreenTests
             Global.jumpKeyPlayer1 = Keys.Space;
             ControlsMenuScreen.jumpCurrentKey = "Space";
         }
+    }
+
+    [Fact]
+    public void ClearingTheInputsForgetsAKeyStillHeld()
+    {
+        game.Show(() => new MainMenuScreen());
+        game.Hold(Keys.S);
+        game.Frames(1);
+        InputState input = GameFixture.Field<InputState>(game.Screens, "input");
+        Assert.True(game.Run(() => input.IsKeyDown(Keys.S, PlayerIndex.One)));
+        game.Run(() => input.clearInputs());
+        game.Hold();
+        Assert.False(game.Run(() => input.IsKeyDown(Keys.S, PlayerIndex.One)));
     }
 
     [Fact]

@@ -47,10 +47,10 @@ namespace CurseOfTheCrescentIsleDX.ScreenManagerGroup
 
         public void clearInputs()
         {
-            CurrentGamePadStates.Initialize();
-            CurrentKeyboardStates.Initialize();
-            LastGamePadStates.Initialize();
-            LastKeyboardStates.Initialize();
+            Array.Clear(CurrentGamePadStates);
+            Array.Clear(CurrentKeyboardStates);
+            Array.Clear(LastGamePadStates);
+            Array.Clear(LastKeyboardStates);
         }
         //
         // Reads the latest state of the keyboard and gamepad.

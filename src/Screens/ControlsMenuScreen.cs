@@ -215,10 +215,11 @@ namespace CurseOfTheCrescentIsleDX.Screens
 
         private void tryToAssignKeyOrButton(string p, ref Keys keys)
         {
-            // If parsing fails, for example while the label still shows "??", TryParse writes
-            // default(Keys) into the out parameter. Because the parameter is passed by ref, this
-            // overwrites the Global binding.
-            Enum.TryParse<Keys>(purify(p), out keys);
+            // If parsing fails, for example while the label still shows "??", the Global binding
+            // passed by ref keeps its key; only a parsed key replaces it.
+            Keys parsed;
+            if (Enum.TryParse<Keys>(purify(p), out parsed))
+                keys = parsed;
         }
 
         void throwEntryMenuPress(object sender, PlayerIndexEventArgs e)

@@ -155,6 +155,10 @@ namespace CurseOfTheCrescentIsleDX.Screens
                     {
                         playerCount = 2;
                     }
+                    else
+                    {
+                        playerCount = 1;
+                    }
                     string checkpointIndex = sArray[2];
                     coinCount = Int32.Parse(sArray[3]);
 

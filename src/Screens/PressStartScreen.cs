@@ -228,10 +228,13 @@ namespace CurseOfTheCrescentIsleDX.Screens
             {
                 startTimer.Update(gameTime.ElapsedGameTime.Milliseconds);
                 ScreenManager.audioManager.StopAllSounds();
-                // The main menu is loaded on the same frame that Start is chosen. The music is
-                // stopped first so it does not carry over.
-                LoadingScreen.Load(ScreenManager, true, e.PlayerIndex, new MainMenuScreen());
-                startGame = false;
+                // The main menu is loaded once startTimer finishes, after the fade-out and logo
+                // reveal below. The music is stopped first so it does not carry over.
+                if (startTimer.Done)
+                {
+                    LoadingScreen.Load(ScreenManager, true, e.PlayerIndex, new MainMenuScreen());
+                    startGame = false;
+                }
             } 
             
             // The prompt is spelled out one letter every 300 ms from 7 s to 10 s. Each added

@@ -52,7 +52,7 @@ namespace CurseOfTheCrescentIsleDX {
         void updateSettings() {
             try {
                 // The path is relative to the working directory, not to the content root.
-                StreamReader settingssr = new StreamReader("CurseDXSettings.sav");
+                using StreamReader settingssr = new StreamReader("CurseDXSettings.sav");
                 string line;
                 while ((line = settingssr.ReadLine()) != null) {
                     Console.WriteLine(line);

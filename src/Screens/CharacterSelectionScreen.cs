@@ -140,12 +140,13 @@ namespace CurseOfTheCrescentIsleDX.Screens
 
         /// <summary>
         /// True while either cursor still sits exactly at the start point, which means no character
-        /// has been chosen yet. During a slide the position is between points, so this is false.
+        /// has been chosen yet. A slide between the vines passes the start point, so this is false
+        /// while a vine is moving.
         /// </summary>
         bool atHomePosition()
         {
-            if (cursor.Position == vineStartPosition ||
-               (cursor2 != null && cursor2.Position == vineStartPosition))
+            if (!vineMoving && (cursor.Position == vineStartPosition ||
+               (cursor2 != null && cursor2.Position == vineStartPosition)))
             {
                 return true;
             }
@@ -499,7 +500,8 @@ namespace CurseOfTheCrescentIsleDX.Screens
             {
                 cursor2.Color = fadeColor;
             }
-            dialogueBox.Color = fadeColor;
+            // The box keeps its own translucent blue and darkens with the blue channel.
+            dialogueBox.Color = new Color(dialogueBox.Color.R, dialogueBox.Color.G, dialogueBox.Color.B - 1, dialogueBox.Color.A);
         }
 
         void HandleClimbSound()

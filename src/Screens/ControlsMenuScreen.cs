@@ -144,7 +144,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
         void SetMenuEntryText()
         {
             pickupGrabTextMenuEntry.Text = "1-Pick up/Grab: " + pickupthrowReleaseCurrentKey;
-            throwReleaseMenuEntry.Text = "1-Grab: " + throwReleaseCurrentKey;
+            throwReleaseMenuEntry.Text = "1-Throw: " + throwReleaseCurrentKey;
             jumpMenuEntry.Text = "1-Jump: " + jumpCurrentKey;
             moveLeftMenuEntry.Text = "1-Move Left: " + moveLeftKey;
             moveRightMenuEntry.Text = "1-Move Right: " + moveRightKey;
@@ -152,7 +152,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
             moveDownMenuEntry.Text = "1-Move Down: " + moveDownKey;
 
             pickupGrabTextMenuEntry2.Text = "2-Pick up/Grab: " + pickupthrowReleaseCurrentKey2;
-            throwReleaseMenuEntry2.Text = "2-Grab: " + throwReleaseCurrentKey2;
+            throwReleaseMenuEntry2.Text = "2-Throw: " + throwReleaseCurrentKey2;
             jumpMenuEntry2.Text = "2-Jump: " + jumpCurrentKey2;
             moveLeftMenuEntry2.Text = "2-Move Left: " + moveLeftKey2;
             moveRightMenuEntry2.Text = "2-Move Right: " + moveRightKey2;

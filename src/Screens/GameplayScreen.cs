@@ -856,7 +856,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
                                         new Vector2(camera.offSet.X + level.reflectImage.Position.X,
                                                     camera.offSet.Y + level.reflectImage.Position.Y + yOffset),
                                         new Rectangle?(new Rectangle(level.reflectImage.SourceRectangle.X,
-                                                                    level.reflectImage.SourceRectangle.Y + level.reflectImage.SourceRectangle.Height - (i),
+                                                                    level.reflectImage.SourceRectangle.Y + level.reflectImage.SourceRectangle.Height - (i + 1),
                                                                     level.reflectImage.SourceRectangle.Width,
                                                                     1)),
                                         level.reflectImage.Color,

@@ -141,7 +141,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
             gameModeType = GameModeType.StoryMode;
             try
             {
-                StreamReader inputFile = new StreamReader("SaveFile.sav");
+                using StreamReader inputFile = new StreamReader("SaveFile.sav");
                 string line;
                 if ((line = inputFile.ReadLine()) != null)
                 {

@@ -374,10 +374,12 @@ namespace CurseOfTheCrescentIsleDX.Screens
                 rippleTimer.Reset();
                 // Each time the ripple timer finishes, the offsets are shifted by one slot so the
                 // wave appears to travel along the reflection.
+                int first = rippleArray[0];
                 for (int i = 0; i < rippleArray.Length; i++)
                 {
                     rippleArray[i] = rippleArray[(i + 1) % rippleArray.Length];
                 }
+                rippleArray[rippleArray.Length - 1] = first;
             }
 
             // The reflection moves up one pixel on its own timer and stops at Y 60.

@@ -625,12 +625,11 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
             }
             if (gameModeType == GameModeType.StoryMode)
             {
-                TextWriter tw = null;
                 // Errors while writing the save are swallowed, and the file is closed. A failed
                 // save never interrupts the stage change.
                 try
                 {
-                    tw = new StreamWriter("SaveFile.sav");
+                    using TextWriter tw = new StreamWriter("SaveFile.sav");
                     PlayerSelection playerType = PlayerSelection.King;
                     // The save records the new level, the character choice, the mode and the coin
                     // count. It is written as a single space-separated line that includes the coin
@@ -646,10 +645,6 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
                 }
                 catch (Exception)
                 {
-                }
-                finally
-                {
-                    tw?.Close();
                 }
             }
             name = warpLocation.LevelName;

@@ -154,7 +154,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                         {
                             bossState = State.Teleporting;
                             sourceRectangle = Frame.getRectangle(FrameType.Boss2Shot1_1);
-                            SwitchAnimation(Animation.boss2TeleportLeftIceEye.Good);
+                            SwitchAnimation("boss2TeleportLeftIceEye");
                         }
                         break;
                     }
@@ -224,7 +224,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                         {
                             Level.shake((ushort)256, 6, 6, true);
                             ResetButKeepState();
-                            CurrentAnimation = Animation.getAnimation(Animation.boss2TeleportLeftIceEye.Good);
+                            CurrentAnimation = Animation.getAnimation("boss2TeleportLeftIceEye");
                             enemyState = EnemyState.Normal;
                             color = Color.White;
                             Level.convertPositionToTilePosition(position);
@@ -250,7 +250,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                     }
                 case State.Attacking2:
                     {
-                        SwitchAnimation(Animation.boss2MoveLeft.Good);
+                        SwitchAnimation("boss2MoveLeft");
                         hitbox = new Rectangle(0, 0, 32, 64);
 
                         // baseAngle is later multiplied by 2*pi after conversion to radians, so
@@ -381,7 +381,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                         }
 
                         color = Color.White;
-                        SwitchAnimation(Animation.bossSerpent3MoveLeft.Good);
+                        SwitchAnimation("bossSerpent3MoveLeft");
 
                         slitherTimer.Update(gameTime.ElapsedGameTime.Milliseconds);
                         if (slitherTimer.Done)
@@ -536,7 +536,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                     }
                 case State.Dying:
                     {
-                        SwitchAnimation(Animation.boss2Dies.Good);
+                        SwitchAnimation("boss2Dies");
 
                         dyingTimer.Update(gameTime.ElapsedGameTime.Milliseconds);
                         if (dyingTimer.Done)

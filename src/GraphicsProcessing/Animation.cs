@@ -316,10 +316,5 @@ namespace CurseOfTheCrescentIsleDX.GraphicsProcessing
             get { return frameCount; }
             set { frameCount = value; }
         }
-
-        // Ids of the Boss 2 animations that Config.xml defines.
-        public record AnimationId(string Good);
-        public static readonly AnimationId boss2TeleportLeftIceEye = new AnimationId("boss2TeleportLeftIceEye"), boss2MoveLeft = new AnimationId("boss2MoveLeft"),
-            bossSerpent3MoveLeft = new AnimationId("bossSerpent3MoveLeft"), boss2Dies = new AnimationId("boss2Dies");
     }
 }

@@ -47,8 +47,8 @@ namespace CurseOfTheCrescentIsleDX.Collision {
         }
 
         private void HandleCollision(Player a, Event b) {
-            Player player = a as Player;
-            Event entity = b as Event;
+            Player player = a;
+            Event entity = b;
 
             if(entity.Type == EntityType.HEART) {
                 Rectangle playerHitbox = player.DesiredHitboxWorld();

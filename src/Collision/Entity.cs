@@ -217,7 +217,7 @@ namespace CurseOfTheCrescentIsleDX.Collision
                         // column. For example column 0 gets c = 255 and column 4 gets 255 - 100 =
                         // 155. A column 10 or more from an edge would give a negative c.
                         if (tilePosition.X < 10) { c = (int)(255 - (tilePosition.X * 25)); }
-                        else { c = (int)(255 - (((float)level.Width - tilePosition.X - 1) * 25)); }
+                        else { c = (int)(255 - ((level.Width - tilePosition.X - 1) * 25)); }
                         color = new Color(c, c, c, 255);
                     }
                     break;

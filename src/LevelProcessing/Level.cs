@@ -727,8 +727,8 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
 
             // Width and height come from the map root and are parsed as ushort. A map over 65535
             // tiles wide would throw here.
-            this.width = (ushort)ushort.Parse(map.Element("map").Attribute("width").Value);
-            this.height = (ushort)ushort.Parse(map.Element("map").Attribute("height").Value);
+            this.width = ushort.Parse(map.Element("map").Attribute("width").Value);
+            this.height = ushort.Parse(map.Element("map").Attribute("height").Value);
 
             // This null check comes after the Element("map") reads just above, so a map without a
             // root element has already thrown by this point.
@@ -781,7 +781,7 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
                 int tileYNum = counter / width;
 
                     XElement element = (XElement)node;
-                    string tileID = (string)element.Attribute("gid").Value;
+                    string tileID = element.Attribute("gid").Value;
                     // Gid 256 tiles are kept out of the grid and live only in alwaysRenderTiles,
                     // so they update and draw every frame wherever the camera is.
                     if (tileID == "256")

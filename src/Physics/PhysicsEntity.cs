@@ -330,7 +330,7 @@ namespace CurseOfTheCrescentIsleDX.Physics
             // Whole pixels this frame, floored toward negative infinity, so the fraction kept in
             // the remainder is always in [0, 1) per axis, also for leftward or upward motion.
             // Example: vx = -75, dt = 1/60 gives -1.25, floor -2, fraction 0.75.
-            Vector2 FloorStorage = new Vector2((float)Math.Floor((double)(velocity.X * elapsedTimeInSeconds)), (float)Math.Floor((double)(velocity.Y * elapsedTimeInSeconds)));
+            Vector2 FloorStorage = new Vector2((float)Math.Floor(velocity.X * elapsedTimeInSeconds), (float)Math.Floor(velocity.Y * elapsedTimeInSeconds));
             // Fractions pile up across frames so slow speeds still move. Example: 30 px/s at 1/60
             // s floors to 0 each frame but adds 0.5, so the entity steps one pixel every second
             // frame.
@@ -362,7 +362,7 @@ namespace CurseOfTheCrescentIsleDX.Physics
             }
             // Only whole-pixel values reach desiredPosition, so the position stays on integer
             // pixels if it started on them.
-            totalMovementVector = new Vector2(FloorStorage.X + (float)InYinyangVelocity.X, FloorStorage.Y + (float)InYinyangVelocity.Y);
+            totalMovementVector = new Vector2(FloorStorage.X + InYinyangVelocity.X, FloorStorage.Y + InYinyangVelocity.Y);
             desiredPosition += totalMovementVector;
         }
 

@@ -168,7 +168,7 @@ namespace CurseOfTheCrescentIsleDX.Common
 
             resetViewPort = new Rectangle(Math.Abs((int)offSet.X) - (Global.ScreenWidth * 2),
                                      Math.Abs((int)offSet.Y) - (Global.ScreenHeight * 2),
-                                     Global.ScreenWidth * 5, Global.ScreenHeight * 5);
+                                     Global.ScreenWidth * RESET_SCREENS_HORZ_HEIGHT, Global.ScreenHeight * RESET_SCREENS_VERT_HEIGHT);
         }
 
         // This is to be used to save the offset from the previous doorway's value

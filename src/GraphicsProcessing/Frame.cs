@@ -87,14 +87,14 @@ namespace CurseOfTheCrescentIsleDX.GraphicsProcessing
                 if (Global.frameDictionary.ContainsKey(result))
                     return Global.frameDictionary[result].textureLocation;
             }
-            bool isNumeric = Int32.TryParse(name, out int d);
+            bool isNumeric = Int32.TryParse(name, out int tileNumber);
             if (isNumeric)
             {
                 // Tile numbers start at 1, so they are shifted down by one.
-                if (d != 0)
-                    d = d - 1;
+                if (tileNumber != 0)
+                    tileNumber = tileNumber - 1;
                 // Both 0 and 1 end up here and yield an empty rectangle.
-                if (d == 0)
+                if (tileNumber == 0)
                 {
                     toReturn = Rectangle.Empty;
                 }
@@ -102,8 +102,8 @@ namespace CurseOfTheCrescentIsleDX.GraphicsProcessing
                 {
                     // Row-major layout: with 16 tiles per row, 20 becomes index 19, giving column
                     // 3, row 1.
-                    int x = d % Global.tilesPerRow;
-                    int y = d / Global.tilesPerRow;
+                    int x = tileNumber % Global.tilesPerRow;
+                    int y = tileNumber / Global.tilesPerRow;
                     toReturn = new Rectangle(x * Global.TileSizeX, y * Global.TileSizeY, Global.TileSizeX, Global.TileSizeY);
                 }
             }

@@ -1576,7 +1576,7 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
             }
         }
 
-        public void TurnHollowTiles(bool p)
+        public void TurnHollowTiles(bool visible)
         {
             for (int i = 0; i < width; i++)
             {
@@ -1587,7 +1587,7 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
                     {
                         if (tile.CollisionType == CollisionType.Hollow)
                         {
-                            tile.Visible = p;
+                            tile.Visible = visible;
                         }
                     }
                 }

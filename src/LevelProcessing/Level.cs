@@ -1270,9 +1270,8 @@ namespace CurseOfTheCrescentIsleDX.LevelProcessing
         /// The value is "Level,x,y", where x and y are tile coordinates. A missing part or an
         /// unknown level name throws.
         /// </summary>
-        private WarpLocation processWarpToProperty(string p)
+        private WarpLocation processWarpToProperty(string warpValue)
         {
-            string warpValue = p;
             string[] values = warpValue.Split(',');
             return new WarpLocation((LevelNameEnum)Enum.Parse(typeof(LevelNameEnum), values[0]), new Vector2(float.Parse(values[1]), float.Parse(values[2])));
         }

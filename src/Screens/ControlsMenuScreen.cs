@@ -34,7 +34,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
         /// survives the screen being closed and opened again. They are set once from Global when
         /// the class is first used, and after that are changed only by this screen.
         /// </summary>
-        static public string pickupthrowReleaseCurrentKey = Global.pickupKeyPlayer1.ToString();
+        static public string pickupCurrentKey = Global.pickupKeyPlayer1.ToString();
         static public string throwReleaseCurrentKey = Global.throwKeyPlayer1.ToString();
         static public string jumpCurrentKey = Global.jumpKeyPlayer1.ToString();
         static public string moveLeftKey = Global.leftKeyPlayer1.ToString();
@@ -42,7 +42,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
         static public string moveUpKey = Global.upKeyPlayer1.ToString();
         static public string moveDownKey = Global.downKeyPlayer1.ToString();
 
-        static public string pickupthrowReleaseCurrentKey2 = Global.pickupKeyPlayer2.ToString();
+        static public string pickupCurrentKey2 = Global.pickupKeyPlayer2.ToString();
         static public string throwReleaseCurrentKey2 = Global.throwKeyPlayer2.ToString();
         static public string jumpCurrentKey2 = Global.jumpKeyPlayer2.ToString();
         static public string moveLeftKey2 = Global.leftKeyPlayer2.ToString();
@@ -82,7 +82,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
             MenuEntry back = new MenuEntry("Back", new Vector2(200, 150));
 
             pickupGrabTextMenuEntry.Selected += pickupRunAdvanceTextEntrySelected;
-            throwReleaseMenuEntry.Selected += grabEntrySelected;
+            throwReleaseMenuEntry.Selected += throwEntrySelected;
             jumpMenuEntry.Selected += jumpEntrySelected;
             moveLeftMenuEntry.Selected += moveLeftEntrySelected;
             moveRightMenuEntry.Selected += moveRightEntrySelected;
@@ -90,7 +90,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
             moveDownMenuEntry.Selected += moveDownEntrySelected;
 
             pickupGrabTextMenuEntry2.Selected += pickupRunAdvanceTextEntrySelected2;
-            throwReleaseMenuEntry2.Selected += grabEntrySelected2;
+            throwReleaseMenuEntry2.Selected += throwEntrySelected2;
             jumpMenuEntry2.Selected += jumpEntrySelected2;
             moveLeftMenuEntry2.Selected += moveLeftEntrySelected2;
             moveRightMenuEntry2.Selected += moveRightEntrySelected2;
@@ -143,7 +143,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
         /// </summary>
         void SetMenuEntryText()
         {
-            pickupGrabTextMenuEntry.Text = "1-Pick up/Grab: " + pickupthrowReleaseCurrentKey;
+            pickupGrabTextMenuEntry.Text = "1-Pick up/Grab: " + pickupCurrentKey;
             throwReleaseMenuEntry.Text = "1-Throw: " + throwReleaseCurrentKey;
             jumpMenuEntry.Text = "1-Jump: " + jumpCurrentKey;
             moveLeftMenuEntry.Text = "1-Move Left: " + moveLeftKey;
@@ -151,7 +151,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
             moveUpMenuEntry.Text = "1-Move Up: " + moveUpKey;
             moveDownMenuEntry.Text = "1-Move Down: " + moveDownKey;
 
-            pickupGrabTextMenuEntry2.Text = "2-Pick up/Grab: " + pickupthrowReleaseCurrentKey2;
+            pickupGrabTextMenuEntry2.Text = "2-Pick up/Grab: " + pickupCurrentKey2;
             throwReleaseMenuEntry2.Text = "2-Throw: " + throwReleaseCurrentKey2;
             jumpMenuEntry2.Text = "2-Jump: " + jumpCurrentKey2;
             moveLeftMenuEntry2.Text = "2-Move Left: " + moveLeftKey2;
@@ -206,7 +206,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
         }
         void pickupRunAdvanceTextMenuPress(object sender, PlayerIndexEventArgs e)
         {
-            setKey(pickupGrabTextMenuEntry, ref pickupthrowReleaseCurrentKey);
+            setKey(pickupGrabTextMenuEntry, ref pickupCurrentKey);
             // Order matters here: setKey must update the label first, because the binding is
             // parsed back out of that label text.
             tryToAssignKeyOrButton(pickupGrabTextMenuEntry.Text.ToString(), ref Global.pickupKeyPlayer1);
@@ -289,7 +289,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
             moveLeftKey = pressAKey;
             SetMenuEntryText();
         }
-        void grabEntrySelected(object sender, PlayerIndexEventArgs e)
+        void throwEntrySelected(object sender, PlayerIndexEventArgs e)
         {
             throwReleaseMenuEntry.isHighlighted = true;
             throwReleaseCurrentKey = pressAKey;
@@ -298,13 +298,13 @@ namespace CurseOfTheCrescentIsleDX.Screens
         void pickupRunAdvanceTextEntrySelected(object sender, PlayerIndexEventArgs e)
         {
             pickupGrabTextMenuEntry.isHighlighted = true;
-            pickupthrowReleaseCurrentKey = pressAKey;
+            pickupCurrentKey = pressAKey;
             SetMenuEntryText();
         }
 
         void pickupRunAdvanceTextMenuPress2(object sender, PlayerIndexEventArgs e)
         {
-            setKey(pickupGrabTextMenuEntry2, ref pickupthrowReleaseCurrentKey2);
+            setKey(pickupGrabTextMenuEntry2, ref pickupCurrentKey2);
             tryToAssignKeyOrButton(pickupGrabTextMenuEntry2.Text.ToString(), ref Global.pickupKeyPlayer2);
         }
 
@@ -370,7 +370,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
             moveLeftKey2 = pressAKey;
             SetMenuEntryText();
         }
-        void grabEntrySelected2(object sender, PlayerIndexEventArgs e)
+        void throwEntrySelected2(object sender, PlayerIndexEventArgs e)
         {
             throwReleaseMenuEntry2.isHighlighted = true;
             throwReleaseCurrentKey2 = pressAKey;
@@ -379,7 +379,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
         void pickupRunAdvanceTextEntrySelected2(object sender, PlayerIndexEventArgs e)
         {
             pickupGrabTextMenuEntry2.isHighlighted = true;
-            pickupthrowReleaseCurrentKey2 = pressAKey;
+            pickupCurrentKey2 = pressAKey;
             SetMenuEntryText();
         }
     }

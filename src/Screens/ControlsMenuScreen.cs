@@ -170,11 +170,11 @@ namespace CurseOfTheCrescentIsleDX.Screens
                 OnMenuPress(selectedEntry, playerIndex);
         }
 
-        private string purify(string t)
+        private string purify(string entryText)
         {
             // Returns the text after the first colon, trimmed. For example, "1-Jump: Space" gives
             // "Space". If there is no colon, IndexOf returns -1, so the whole string is returned.
-            return t.Substring(t.IndexOf(":") + 1).Trim();
+            return entryText.Substring(entryText.IndexOf(":") + 1).Trim();
         }
 
         /// <summary>
@@ -187,15 +187,15 @@ namespace CurseOfTheCrescentIsleDX.Screens
         {
             if (mnu.isHighlighted)
             {
-                KeyboardState test = Keyboard.GetState();
-                if ((test.GetPressedKeys()).Length > 0)
+                KeyboardState firstRead = Keyboard.GetState();
+                if ((firstRead.GetPressedKeys()).Length > 0)
                 {
-                    KeyboardState test2 = Keyboard.GetState();
+                    KeyboardState secondRead = Keyboard.GetState();
 
                     // The keyboard is read again on each of these lines, and each read gets a
                     // fresh state. The key that is checked and the key that is stored can
                     // therefore come from different reads.
-                    if ((test2.GetPressedKeys().GetValue(0)).ToString() != "Enter")
+                    if ((secondRead.GetPressedKeys().GetValue(0)).ToString() != "Enter")
                     {
                         CurrentKey = (Keyboard.GetState().GetPressedKeys().GetValue(0)).ToString();
                         mnu.isHighlighted = false;
@@ -213,12 +213,12 @@ namespace CurseOfTheCrescentIsleDX.Screens
 
         }
 
-        private void tryToAssignKeyOrButton(string p, ref Keys keys)
+        private void tryToAssignKeyOrButton(string entryText, ref Keys keys)
         {
             // If parsing fails, for example while the label still shows "??", the Global binding
             // passed by ref keeps its key; only a parsed key replaces it.
             Keys parsed;
-            if (Enum.TryParse<Keys>(purify(p), out parsed))
+            if (Enum.TryParse<Keys>(purify(entryText), out parsed))
                 keys = parsed;
         }
 

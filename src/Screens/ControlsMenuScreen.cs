@@ -209,7 +209,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
             setKey(pickupGrabTextMenuEntry, ref pickupCurrentKey);
             // Order matters here: setKey must update the label first, because the binding is
             // parsed back out of that label text.
-            tryToAssignKeyOrButton(pickupGrabTextMenuEntry.Text.ToString(), ref Global.pickupKeyPlayer1);
+            tryToAssignKeyOrButton(pickupGrabTextMenuEntry.Text, ref Global.pickupKeyPlayer1);
 
         }
 
@@ -225,36 +225,36 @@ namespace CurseOfTheCrescentIsleDX.Screens
         void throwEntryMenuPress(object sender, PlayerIndexEventArgs e)
         {
             setKey(throwReleaseMenuEntry, ref throwReleaseCurrentKey);
-            tryToAssignKeyOrButton(throwReleaseMenuEntry.Text.ToString(), ref Global.throwKeyPlayer1);
+            tryToAssignKeyOrButton(throwReleaseMenuEntry.Text, ref Global.throwKeyPlayer1);
 
         }
 
         void jumpEntryMenuPress(object sender, PlayerIndexEventArgs e)
         {
             setKey(jumpMenuEntry, ref jumpCurrentKey);
-            tryToAssignKeyOrButton(jumpMenuEntry.Text.ToString(), ref Global.jumpKeyPlayer1);
+            tryToAssignKeyOrButton(jumpMenuEntry.Text, ref Global.jumpKeyPlayer1);
         }
         void moveLeftEntryMenuPress(object sender, PlayerIndexEventArgs e)
         {
             setKey(moveLeftMenuEntry, ref moveLeftKey);
-            tryToAssignKeyOrButton(moveLeftMenuEntry.Text.ToString(), ref Global.leftKeyPlayer1);
+            tryToAssignKeyOrButton(moveLeftMenuEntry.Text, ref Global.leftKeyPlayer1);
 
         }
         void moveRightEntryMenuPress(object sender, PlayerIndexEventArgs e)
         {
             setKey(moveRightMenuEntry, ref moveRightKey);
-            tryToAssignKeyOrButton(moveRightMenuEntry.Text.ToString(), ref Global.rightKeyPlayer1);
+            tryToAssignKeyOrButton(moveRightMenuEntry.Text, ref Global.rightKeyPlayer1);
         }
         void moveDownEntryMenuPress(object sender, PlayerIndexEventArgs e)
         {
             setKey(moveDownMenuEntry, ref moveDownKey);
-            tryToAssignKeyOrButton(moveDownMenuEntry.Text.ToString(), ref Global.downKeyPlayer1);
+            tryToAssignKeyOrButton(moveDownMenuEntry.Text, ref Global.downKeyPlayer1);
 
         }
         void moveUpEntryMenuPress(object sender, PlayerIndexEventArgs e)
         {
             setKey(moveUpMenuEntry, ref moveUpKey);
-            tryToAssignKeyOrButton(moveUpMenuEntry.Text.ToString(), ref Global.upKeyPlayer1);
+            tryToAssignKeyOrButton(moveUpMenuEntry.Text, ref Global.upKeyPlayer1);
 
         }
         void jumpEntrySelected(object sender, PlayerIndexEventArgs e)
@@ -305,40 +305,40 @@ namespace CurseOfTheCrescentIsleDX.Screens
         void pickupRunAdvanceTextMenuPress2(object sender, PlayerIndexEventArgs e)
         {
             setKey(pickupGrabTextMenuEntry2, ref pickupCurrentKey2);
-            tryToAssignKeyOrButton(pickupGrabTextMenuEntry2.Text.ToString(), ref Global.pickupKeyPlayer2);
+            tryToAssignKeyOrButton(pickupGrabTextMenuEntry2.Text, ref Global.pickupKeyPlayer2);
         }
 
         void throwEntryMenuPress2(object sender, PlayerIndexEventArgs e)
         {
             setKey(throwReleaseMenuEntry2, ref throwReleaseCurrentKey2);
-            tryToAssignKeyOrButton(throwReleaseMenuEntry2.Text.ToString(), ref Global.throwKeyPlayer2);
+            tryToAssignKeyOrButton(throwReleaseMenuEntry2.Text, ref Global.throwKeyPlayer2);
         }
 
         void jumpEntryMenuPress2(object sender, PlayerIndexEventArgs e)
         {
             setKey(jumpMenuEntry2, ref jumpCurrentKey2);
-            tryToAssignKeyOrButton(jumpMenuEntry2.Text.ToString(), ref Global.jumpKeyPlayer2);
+            tryToAssignKeyOrButton(jumpMenuEntry2.Text, ref Global.jumpKeyPlayer2);
         }
         void moveLeftEntryMenuPress2(object sender, PlayerIndexEventArgs e)
         {
             setKey(moveLeftMenuEntry2, ref moveLeftKey2);
-            tryToAssignKeyOrButton(moveLeftMenuEntry2.Text.ToString(), ref Global.leftKeyPlayer2);
+            tryToAssignKeyOrButton(moveLeftMenuEntry2.Text, ref Global.leftKeyPlayer2);
         }
         void moveRightEntryMenuPress2(object sender, PlayerIndexEventArgs e)
         {
             setKey(moveRightMenuEntry2, ref moveRightKey2);
-            tryToAssignKeyOrButton(moveRightMenuEntry2.Text.ToString(), ref Global.rightKeyPlayer2);
+            tryToAssignKeyOrButton(moveRightMenuEntry2.Text, ref Global.rightKeyPlayer2);
         }
         void moveDownEntryMenuPress2(object sender, PlayerIndexEventArgs e)
         {
             setKey(moveDownMenuEntry2, ref moveDownKey2);
-            tryToAssignKeyOrButton(moveDownMenuEntry2.Text.ToString(), ref Global.downKeyPlayer2);
+            tryToAssignKeyOrButton(moveDownMenuEntry2.Text, ref Global.downKeyPlayer2);
 
         }
         void moveUpEntryMenuPress2(object sender, PlayerIndexEventArgs e)
         {
             setKey(moveUpMenuEntry2, ref moveUpKey2);
-            tryToAssignKeyOrButton(moveUpMenuEntry2.Text.ToString(), ref Global.upKeyPlayer2);
+            tryToAssignKeyOrButton(moveUpMenuEntry2.Text, ref Global.upKeyPlayer2);
         }
         void jumpEntrySelected2(object sender, PlayerIndexEventArgs e)
         {

@@ -35,7 +35,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
         /// Starts true so Draw does nothing until LoadContent has built the sprites; LoadContent
         /// sets it false.
         /// </summary>
-        bool cancelling = true;
+        bool loading = true;
         int playerCount;
 
         TimerCustom vineMoveTimer;
@@ -118,7 +118,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
 
             dialogueBox = new AnimatedSprite(new Vector2(90, 106), new Color(0, 0, 150, 200), ScreenManager.SpriteSheet, 0, Vector2.Zero, Vector2.One, SpriteEffects.None, 0.01f, Animation.getAnimation("DialogueBox"));
 
-            cancelling = false;
+            loading = false;
             // Runs one update right after loading so positions and animations are set before the
             // first Draw. The elapsed time of 5 s plus 1000 ms (6 s in all) is only passed to the
             // sprites' and base updates; the vine timer advances only while vineMoving is set,
@@ -520,7 +520,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
         public override void Draw(GameTime gameTime)
         {
             // Skips drawing until LoadContent has created the sprites.
-            if (!cancelling)
+            if (!loading)
             {
                 ScreenManager.GraphicsDevice.Clear(ClearOptions.Target, Color.Black, 1.0f, 0);
                 base.Draw(gameTime);

@@ -14,7 +14,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
         /// <summary>
         /// Counts down before the credits appear; the screen stays black until it is done.
         /// </summary>
-        TimerCustom dummy = new TimerCustom(512);
+        TimerCustom creditsDelay = new TimerCustom(512);
 
         #region Initialization
 
@@ -44,13 +44,13 @@ namespace CurseOfTheCrescentIsleDX.Screens
 
             // Only the millisecond part of the elapsed time is passed, so a frame lasting a second
             // or more is undercounted.
-            dummy.Update(gameTime.ElapsedGameTime.Milliseconds);
+            creditsDelay.Update(gameTime.ElapsedGameTime.Milliseconds);
         }
 
         public override void Draw(GameTime gameTime)
         {
             // While the delay runs, draw plain black and skip the menu.
-            if (!dummy.Done)
+            if (!creditsDelay.Done)
             {
                 ScreenManager.GraphicsDevice.Clear(Color.Black);
                 return;

@@ -632,7 +632,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
             return returnBool;
         }
 
-        int xInput = 284;
+        int edgeOffsetX = 284;
         Random random = new Random();
 
         /// <summary>
@@ -720,15 +720,15 @@ namespace CurseOfTheCrescentIsleDX.Screens
             {
                 
 
-                xInput = 80;
+                edgeOffsetX = 80;
 
                 // Maps the 320x180 screen onto a trapezoid whose top edge spans the full width and
                 // whose bottom runs from x = 80 to x = 240. This gives a receding floor.
                 matrix = ComputeMatrix(new Vector2(320, 180),
                        new Vector2(0, 0),
                        new Vector2(320, 0),
-                       new Vector2(xInput, 180),
-                       new Vector2(320 - xInput, 180));
+                       new Vector2(edgeOffsetX, 180),
+                       new Vector2(320 - edgeOffsetX, 180));
 
                 matrix *= Matrix.CreateScale(new Vector3(Global.CameraScale.X, Global.CameraScale.Y, 1));
                 matrix *= Matrix.CreateTranslation(0, 0, 0);

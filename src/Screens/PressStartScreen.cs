@@ -37,7 +37,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
         private bool startGame = false;
         private bool renderWater = true;
         private PlayerIndexEventArgs e = null;
-        private int xInput = 284;
+        private int edgeOffsetX = 284;
         private Rectangle waterSourceRectangle;
         private int mode7MoonHomePosition = 180;
         private MenuEntry pressStartMenuEntry;
@@ -517,11 +517,11 @@ namespace CurseOfTheCrescentIsleDX.Screens
                 // The water plane is laid out in a 320 by 180 space, the size ComputeMatrix maps
                 // onto the quad below.
                 Vector2 Size = new Vector2(320, 180);
-                // The row at y 180 is stretched by xInput on both sides, so with 284 it spans -284
+                // The row at y 180 is stretched by edgeOffsetX on both sides, so with 284 it spans -284
                 // to 604 (888 wide) while the row at y 0 keeps 0 to 320. This gives the narrow far
                 // edge at the top and the wide near edge at the bottom.
-                Vector2 ptUL = new Vector2(0 - xInput, 180.0F);
-                Vector2 ptUR = new Vector2(320 + xInput, 180.0F);
+                Vector2 ptUL = new Vector2(0 - edgeOffsetX, 180.0F);
+                Vector2 ptUR = new Vector2(320 + edgeOffsetX, 180.0F);
                 Vector2 ptLL = new Vector2(0, 0);
                 Vector2 ptLR = new Vector2(320, 0);
 

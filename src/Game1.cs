@@ -103,13 +103,13 @@ namespace CurseOfTheCrescentIsleDX {
         }
 
         void LoadConfigData(ContentManager content) {
-            DirectoryInfo d = new DirectoryInfo(content.RootDirectory + Path.DirectorySeparatorChar + Path.DirectorySeparatorChar + "Config");
+            DirectoryInfo configDirectory = new DirectoryInfo(content.RootDirectory + Path.DirectorySeparatorChar + Path.DirectorySeparatorChar + "Config");
 
-            if (!d.Exists)
+            if (!configDirectory.Exists)
                 return;
 
 	        //Get only the xml files into an array of type fileinfo
-            FileInfo[] dataFiles = d.GetFiles("*.xml*");
+            FileInfo[] dataFiles = configDirectory.GetFiles("*.xml*");
 
             foreach (FileInfo fileObj in dataFiles) {
                 // Only Config.xml is read, and any other matching file in the folder is ignored.

@@ -346,8 +346,8 @@ namespace CurseOfTheCrescentIsleDX.Screens
                             
                             // The tint falls from full red to black as the timer runs. At half
                             // time it is about (127, 0, 0).
-                            float percentDone = 1.0f - deathTimer.PercentDone();
-                            Color value = new Color((int)((Color.Red * percentDone).R), (int)((Color.Red * percentDone).G), (int)((Color.Red * percentDone).B), 255);
+                            float percentLeft = 1.0f - deathTimer.PercentDone();
+                            Color value = new Color((int)((Color.Red * percentLeft).R), (int)((Color.Red * percentLeft).G), (int)((Color.Red * percentLeft).B), 255);
                             level.TurnColor(value);
                         }
                         
@@ -645,16 +645,16 @@ namespace CurseOfTheCrescentIsleDX.Screens
                 throw new ArgumentNullException("input");
 
             // Look up inputs for the active player profile.
-            int key = (int)ControllingPlayer.Value;
+            int playerIndex = (int)ControllingPlayer.Value;
 
-            KeyboardState keyboardState = input.CurrentKeyboardStates[key];
-            GamePadState gamePadState = input.CurrentGamePadStates[key];
+            KeyboardState keyboardState = input.CurrentKeyboardStates[playerIndex];
+            GamePadState gamePadState = input.CurrentGamePadStates[playerIndex];
 
             // The game pauses either if the user presses the pause button, or if
             // they unplug the active gamepad. This requires us to keep track of
             // whether a gamepad was ever plugged in, because we don't want to pause
             // on PC if they are playing with a keyboard and have no gamepad at all!
-            bool gamePadDisconnected = !gamePadState.IsConnected && input.GamePadWasConnected[key];
+            bool gamePadDisconnected = !gamePadState.IsConnected && input.GamePadWasConnected[playerIndex];
 
             if (input.IsPauseGame(ControllingPlayer) || gamePadDisconnected)
             {

@@ -92,13 +92,13 @@ namespace CurseOfTheCrescentIsleDX.Screens
         /// </summary>
         private void letter_Selected(object sender, PlayerIndexEventArgs e)
         {
-            String temp = ((MenuEntry)sender).Text;
+            String letter = ((MenuEntry)sender).Text;
 
             for (int i = 0; i < password.Length; i++)
             {
                 if (password[i] == '-')
                 {
-                    char[] c = temp.ToCharArray();
+                    char[] c = letter.ToCharArray();
                     // Insert then Remove replaces one '-' in place, keeping the length at four.
                     // For example "AB--" plus C becomes "ABC-".
                     password = password.Insert(i, c[0].ToString());

@@ -347,8 +347,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
                             // The tint falls from full red to black as the timer runs. At half
                             // time it is about (127, 0, 0).
                             float percentLeft = 1.0f - deathTimer.PercentDone();
-                            Color value = new Color((int)((Color.Red * percentLeft).R), (int)((Color.Red * percentLeft).G), (int)((Color.Red * percentLeft).B), 255);
-                            level.TurnColor(value);
+                            level.TurnColor(new Color((int)((Color.Red * percentLeft).R), (int)((Color.Red * percentLeft).G), (int)((Color.Red * percentLeft).B), 255));
                         }
                         
 

@@ -81,7 +81,7 @@ namespace CurseOfTheCrescentIsleDX.Screens
             climbingTimer = new TimerCustom(2500);
             // HandleClimbSound feeds this timer a fixed 16 per frame, so the climb sound repeats
             // about every 8 frames whatever the real frame time is.
-            climbSoundTimer = new TimerCustom(128);
+            climbSoundTimer = new TimerCustom(DefaultSettings.HUNDRED_TWENTY_EIGHT_MILLISECONDS);
             vineMoving = false;
             climbing = false;
             backgroundLayer = 0.3f;

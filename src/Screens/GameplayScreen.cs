@@ -65,9 +65,9 @@ namespace CurseOfTheCrescentIsleDX.Screens
 
 
 
-        private TimerCustom batteryAnimationSoundTimer = new TimerCustom(8000);
+        private TimerCustom batteryAnimationSoundTimer = new TimerCustom(DefaultSettings.EIGHT_SECOND_LENGTH);
         private TimerCustom endOfStageTimer = new TimerCustom(3000);
-        private TimerCustom deathTimer = new TimerCustom(4000);
+        private TimerCustom deathTimer = new TimerCustom(DefaultSettings.FOUR_SECOND_LENGTH);
         private Color deathColor = Color.Red;
 
         private int mode7offsetY = 0;

@@ -151,15 +151,15 @@ namespace CurseOfTheCrescentIsleDX {
                         if (!(item is XComment)) {
                             XElement ele = (XElement)item;
                             string key = ele.Attribute("id").Value;
-                            IEnumerable<XNode> _tempElements = ele.Nodes();
+                            IEnumerable<XNode> pageNodes = ele.Nodes();
                             // Each child element appends three entries in order (background, song
                             // name, text), so a cutscene with n children holds 3n strings.
                             List<string> argsList = new List<string>(3);
-                            foreach (var item2 in _tempElements) {
-                                XElement ele2 = (XElement)item2;
-                                argsList.Add(ele2.Attribute("background").Value);
-                                argsList.Add(ele2.Attribute("songName").Value);
-                                argsList.Add(ele2.Value);
+                            foreach (var pageNode in pageNodes) {
+                                XElement page = (XElement)pageNode;
+                                argsList.Add(page.Attribute("background").Value);
+                                argsList.Add(page.Attribute("songName").Value);
+                                argsList.Add(page.Value);
                             }
                             // Add throws on a repeated id, so cutscene ids must be unique and this
                             // method must run only once per process.
@@ -197,9 +197,9 @@ namespace CurseOfTheCrescentIsleDX {
                     XElement animElement = xmldoc.Element("Data").Element("Animations");
                     eleList = animElement.Nodes();
                     //Construct the animation for the player.
-                    foreach (var item3 in eleList) {
-                        if (!(item3 is XComment)) {
-                            XElement ele = (XElement)item3;
+                    foreach (var item in eleList) {
+                        if (!(item is XComment)) {
+                            XElement ele = (XElement)item;
                             string key = ele.Attribute("id").Value;
                             string value = ele.Value;
                             tempArray = value.Split(',');

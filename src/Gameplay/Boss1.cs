@@ -20,15 +20,15 @@ namespace CurseOfTheCrescentIsleDX.Gameplay {
         #region Instance Properties
         public enum EyeState { Open = 1, Closed = 2 };
         public enum State { Waiting = 0, Dropping_Rocks = 1, Taking_Damage = 2, Mouth_Open_Bite = 3, Spewing_Rocks = 4, Presenting_Eye = 5, Retreating = 6, Retreated = 7, Dead = 8, Dying = 9, Dying2 = 10 };
-        private TimerCustom droppingRocksTimer = new TimerCustom((int)25000);
-		private TimerCustom takingDamageTimer = new TimerCustom ((int)8000);
-		private TimerCustom mouthOpenBiteTimer = new TimerCustom ((int)10000);
-		private	TimerCustom spewingRocksTimer = new TimerCustom ((int)5000);
-		private TimerCustom spikeDropTimer = new TimerCustom((int)3000);
-        private TimerCustom pebbleTimer = new TimerCustom((int)500);
-        private TimerCustom dyingTimer = new TimerCustom((int)20000);
-        private TimerCustom flashTimer = new TimerCustom((int)160);
-        private TimerCustom dying2Timer = new TimerCustom((int)4000);
+        private TimerCustom droppingRocksTimer = new TimerCustom(25000);
+		private TimerCustom takingDamageTimer = new TimerCustom (8000);
+		private TimerCustom mouthOpenBiteTimer = new TimerCustom (10000);
+		private	TimerCustom spewingRocksTimer = new TimerCustom (5000);
+		private TimerCustom spikeDropTimer = new TimerCustom(3000);
+        private TimerCustom pebbleTimer = new TimerCustom(500);
+        private TimerCustom dyingTimer = new TimerCustom(20000);
+        private TimerCustom flashTimer = new TimerCustom(160);
+        private TimerCustom dying2Timer = new TimerCustom(4000);
 		public List<Event> teeth;
 		public Event eye;
 		public Event chin;
@@ -219,14 +219,14 @@ namespace CurseOfTheCrescentIsleDX.Gameplay {
 						
 
 						bossState = State.Dropping_Rocks;
-                        Level.shake((ushort)64, 6, 6, true);
+                        Level.shake(64, 6, 6, true);
                     }
                     else if (chin.Position.Y > position.Y + CurrentAnimation.SourceRectangle.Height)
                     {
                         chin.DesiredPosition = new Vector2(chin.Position.X, chin.Position.Y - 1);
                     }
-                    randomYMin = (int)position.Y - (int)50;
-                    randomYMax = (int)position.Y + (int)50;
+                    randomYMin = (int)position.Y - 50;
+                    randomYMax = (int)position.Y + 50;
                     break;
                 #endregion
 

@@ -222,7 +222,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
 
                         if (enemyState == EnemyState.Frozen)
                         {
-                            Level.shake((ushort)256, 6, 6, true);
+                            Level.shake(256, 6, 6, true);
                             ResetButKeepState();
                             CurrentAnimation = Animation.getAnimation("boss2TeleportLeftIceEye");
                             enemyState = EnemyState.Normal;
@@ -343,7 +343,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
 
                         if (enemyState == EnemyState.Frozen)
                         {
-                            Level.shake((ushort)256, 6, 6, true);
+                            Level.shake(256, 6, 6, true);
                             enemyState = EnemyState.Normal;
                             color = Color.White;
                             Level.convertPositionToTilePosition(position);
@@ -483,7 +483,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
 
                         if (enemyState == EnemyState.Frozen)
                         {
-                            Level.shake((ushort)256, 6, 6, true);
+                            Level.shake(256, 6, 6, true);
                             enemyState = EnemyState.Normal;
                             color = Color.White;
                             subAttackIndex++;
@@ -552,8 +552,8 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                             SolidFlash();
                         }
 
-                        int randomX = Level.rand.Next((int)position.X - 32, (int)position.X + (int)sourceRectangle.Width);
-                        int randomY = Level.rand.Next((int)position.Y, (int)position.Y + (int)sourceRectangle.Height);
+                        int randomX = Level.rand.Next((int)position.X - 32, (int)position.X + sourceRectangle.Width);
+                        int randomY = Level.rand.Next((int)position.Y, (int)position.Y + sourceRectangle.Height);
                         // Only about half of the random spots spawn an explosion, thinning the
                         // effect.
                         if (randomX % 2 == 0)

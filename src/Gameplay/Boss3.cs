@@ -188,7 +188,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                     break;
                 case State.Presenting:
                     {
-                        Level.shake((ushort)40000, 3, 3, false);
+                        Level.shake(40000, 3, 3, false);
 
                         if (updatePos)
                         {
@@ -309,7 +309,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                     {
                         if (updatePos)
                         {
-                            Level.shake((ushort)40000, 3, 3, false);
+                            Level.shake(40000, 3, 3, false);
                             // Sinks one pixel per frame until it passes the bottom of the level,
                             // then moves on to Retreated.
                             if (position.Y <= minHeight)
@@ -335,7 +335,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                         // so each new round begins with the eyes in a common state.
                         for (int i = 0; i < eyes.Count; i++)
                         {
-                            eyes[i].SwitchAnimation(16374.ToString());
+                            eyes[i].SwitchAnimation("16374");
                         }
                         int index;
                         // The first return always uses the third spawn point; later returns are

@@ -1044,7 +1044,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                 {
                     acceleration.Y = 0;
                     MaxVelocity = new Vector2(0, 0);
-                    Level.shake((ushort)3000, 3, 3, false);
+                    Level.shake(3000, 3, 3, false);
                     lilSpawnTimer.Update(gameTime.ElapsedGameTime.Milliseconds);
                     if (lilSpawnTimer.Done)
                     {

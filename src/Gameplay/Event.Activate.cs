@@ -904,7 +904,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                         wontDropInPits = false;
                         // Falls with half the usual gravity while moving under the usual
                         // horizontal cap.
-                        acceleration = new Vector2(0, (float)(Global.accelerationY / 2));
+                        acceleration = new Vector2(0, Global.accelerationY / 2);
                         UpdateVelocityRef = new Vector2(50, 0);
                         hitbox = new Rectangle(0, 0, 32, 16);
                         break;

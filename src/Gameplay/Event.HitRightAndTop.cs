@@ -107,7 +107,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                 // be set true elsewhere before this fires again.
                 Level.shake(48, 3, 0, true);
                 okayToShake = false;
-                spawnSmoke(new Vector2(position.X + (float)hitbox.Width - 6.0f, position.Y - 6.0f), new Rectangle(0, 0, 2, hitbox.Height), 4, -5, 5, -40, 40);
+                spawnSmoke(new Vector2(position.X + hitbox.Width - 6.0f, position.Y - 6.0f), new Rectangle(0, 0, 2, hitbox.Height), 4, -5, 5, -40, 40);
             }
 
             // Base resolution runs before the facing flip and the thrown handling, so those see

@@ -535,7 +535,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                                 }
                                 else
                                 {
-                                    float markus = (float)(9 - Math.Abs(faster));
+                                    float markus = 9 - Math.Abs(faster);
                                     newScaleFactor = markus * ONE_PIXEL_SCALED / 2;
                                 }
                                 scale = new Vector2(newScaleFactor, newScaleFactor);

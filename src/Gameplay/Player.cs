@@ -596,7 +596,7 @@ public class Player : PhysicsEntity, Resettable
 
                 // Landing smoke needs a fast fall and a frame that has been held for more than 300
                 // ms.
-                if (velocity.Y > 250 && CurrentAnimation.FrameList[(int)CurrentAnimation.CurrentFrameIndex].CurrentMilliseconds > 300)
+                if (velocity.Y > 250 && CurrentAnimation.FrameList[CurrentAnimation.CurrentFrameIndex].CurrentMilliseconds > 300)
                 {
                     for (int i = 0; i < 5; i++)
                     {

@@ -392,7 +392,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                         // Collision type 0 or no tile under the left part means there is no floor
                         // there, so the shrunk box moves half its old width left to sit on the
                         // remaining support.
-                        if (colTile == null || (int)colTile.CollisionType == 0)
+                        if (colTile == null || colTile.CollisionType == CollisionType.Passable)
                         {
                             modifier = -this.hitbox.Width / 2;
                         }
@@ -726,7 +726,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                                 Entity colTile = Level.getTile((int)enemyTilePosition.X, (int)enemyTilePosition.Y + 2);
                                 Entity colTile2 = Level.getTile((int)enemyTilePosition.X + 1, (int)enemyTilePosition.Y + 2);
 
-                                if (colTile == null || (int)colTile.CollisionType == 0)
+                                if (colTile == null || colTile.CollisionType == CollisionType.Passable)
                                 {
                                     modifier = -this.hitbox.Width / 2;
                                 }

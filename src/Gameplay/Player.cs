@@ -229,7 +229,7 @@ public class Player : PhysicsEntity, Resettable
             //set starting animation
             base.Activate(position, type, level, facing);
 
-            if (this.type == default(EntityType))
+            if (this.type == EntityType.EMPTY)
                 this.type = type;
 
             //set this type's standing animation
@@ -1906,7 +1906,7 @@ public class Player : PhysicsEntity, Resettable
         {
             // Only an enemy in the default pickup state can be lifted. One already held by the
             // other player is only dropped from standOnEnemy.
-            if (standOnEnemy != null && standOnEnemy.pickupAble && standOnEnemy.pickupGrabState == default(PickupGrabState))
+            if (standOnEnemy != null && standOnEnemy.pickupAble && standOnEnemy.pickupGrabState == PickupGrabState.NotGrabbedPickedUpThrownRebouding)
             {
                 carryingEnemy = standOnEnemy;
                 standOnEnemy = null;
@@ -2039,14 +2039,14 @@ public class Player : PhysicsEntity, Resettable
                     canThrow = true;
                 }
                 else if (facing == Facing.right &&
-                    (tileRight == null || !tileRight.Active || tileRight.CollisionType == default(CollisionType) || tileRight.CollisionType == CollisionType.Platform) &&
-                    (tileBelowRight == null || !tileBelowRight.Active || tileBelowRight.CollisionType == default(CollisionType) || tileBelowRight.CollisionType == CollisionType.Platform))
+                    (tileRight == null || !tileRight.Active || tileRight.CollisionType == CollisionType.Passable || tileRight.CollisionType == CollisionType.Platform) &&
+                    (tileBelowRight == null || !tileBelowRight.Active || tileBelowRight.CollisionType == CollisionType.Passable || tileBelowRight.CollisionType == CollisionType.Platform))
                 {
                     canThrow = true;
                 }
                 else if (facing == Facing.left &&
-                    (tileLeft == null || !tileLeft.Active || tileLeft.CollisionType == default(CollisionType) || tileLeft.CollisionType == CollisionType.Platform) &&
-                    (tileBelowLeft == null || !tileBelowLeft.Active || tileBelowLeft.CollisionType == default(CollisionType) || tileBelowLeft.CollisionType == CollisionType.Platform))
+                    (tileLeft == null || !tileLeft.Active || tileLeft.CollisionType == CollisionType.Passable || tileLeft.CollisionType == CollisionType.Platform) &&
+                    (tileBelowLeft == null || !tileBelowLeft.Active || tileBelowLeft.CollisionType == CollisionType.Passable || tileBelowLeft.CollisionType == CollisionType.Platform))
                 {
                     canThrow = true;
                 }

@@ -66,7 +66,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
            private TimerCustom lilSpawnTimer;
 
 
-        private Event hand1, hand2;
+        private Event rightHand, leftHand;
         private int transparencyValue;
         private int shotCount;
         private GameModeType gameModeType;
@@ -527,12 +527,12 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
             // boss moves to where that event stood and summons the helpers.
             if (bossState == State.Talking)
             {
-                Event oya = Level.getFirstInstanceOf(EntityType.BUFFALO_DEMON);
+                Event buffaloDemon = Level.getFirstInstanceOf(EntityType.BUFFALO_DEMON);
 
-                if (oya == null)
+                if (buffaloDemon == null)
                 {
                     bossState = State.WaitingForSmokeToFinish;
-                    // talkerPosition was saved while the speaker existed, because oya is null
+                    // talkerPosition was saved while the speaker existed, because buffaloDemon is null
                     // here.
                     position = talkerPosition;
                     
@@ -591,17 +591,17 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                     {
                         if (gameModeType == GameModeType.BossRushMode)
                         {
-                            oya.Dialogue = "BOSS RUSH MODE ENDS HERE! HA HA HA HA HA!";
+                            buffaloDemon.Dialogue = "BOSS RUSH MODE ENDS HERE! HA HA HA HA HA!";
                         }
                         else if (gameModeType == GameModeType.SpeedRunMode)
                         {
-                            oya.Dialogue = "AIN'T NOBODY GOT TIME FOR TALKIN. THIS IS A SPEED RUN!";
+                            buffaloDemon.Dialogue = "AIN'T NOBODY GOT TIME FOR TALKIN. THIS IS A SPEED RUN!";
                         }
                         else
                         {
-                            oya.Dialogue = "WHAT FOOLISH MORTAL COMES TO BATTLE WITHOUT A WEAPON? NO MATTER. AS LONG AS I WIELD THIS SHIELD I AM INVINCIBLE. PREPARE TO FOLLOW THE WARLOCK INTO THE ABYSS. ";
+                            buffaloDemon.Dialogue = "WHAT FOOLISH MORTAL COMES TO BATTLE WITHOUT A WEAPON? NO MATTER. AS LONG AS I WIELD THIS SHIELD I AM INVINCIBLE. PREPARE TO FOLLOW THE WARLOCK INTO THE ABYSS. ";
                         }
-                        talkerPosition = oya.Position;
+                        talkerPosition = buffaloDemon.Position;
                     }
                 }
             }
@@ -628,8 +628,8 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                     {
                         for (int j = 0; j < sourceRectangle.Height; j += 8)
                         {
-                            Event ex = Level.spawnEvent(position + new Vector2(i, j), EntityType.SMOKE);
-                            ex.acceleration = new Vector2(Level.rand.Next(-1000, 1000), Level.rand.Next(-1000, 1000));
+                            Event smoke = Level.spawnEvent(position + new Vector2(i, j), EntityType.SMOKE);
+                            smoke.acceleration = new Vector2(Level.rand.Next(-1000, 1000), Level.rand.Next(-1000, 1000));
                         }
                     }
 
@@ -646,29 +646,29 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                     // depend on the arena layout.
                     position = new Vector2(38 * Global.TileSizeX, 72 * Global.TileSizeY);
 
-                    hand1 = Level.spawnEvent(new Vector2(32 * Global.TileSizeX, 71 * Global.TileSizeY), EntityType.RIGHT_HAND);
-                    hand2 = Level.spawnEvent(new Vector2(16 * Global.TileSizeX, 66 * Global.TileSizeY), EntityType.LEFT_HAND);
+                    rightHand = Level.spawnEvent(new Vector2(32 * Global.TileSizeX, 71 * Global.TileSizeY), EntityType.RIGHT_HAND);
+                    leftHand = Level.spawnEvent(new Vector2(16 * Global.TileSizeX, 66 * Global.TileSizeY), EntityType.LEFT_HAND);
                     bossState = State.ArmLessAttacking;
                 }
                 else
                 {
                     // These pellets read the helpers' positions, so the helpers must still exist.
                     // They are removed only when this phase ends.
-                    Event em = Level.spawnEvent(vishnuMatsya.Position + new Vector2(-10, 10), EntityType.GOD_PELLET);
-                    em.acceleration = new Vector2(-1200, 100);
-                    em.Color = RandomColor();
+                    Event matsyaPellet = Level.spawnEvent(vishnuMatsya.Position + new Vector2(-10, 10), EntityType.GOD_PELLET);
+                    matsyaPellet.acceleration = new Vector2(-1200, 100);
+                    matsyaPellet.Color = RandomColor();
 
-                    Event ep = Level.spawnEvent(vishnuKurma.Position + new Vector2(-10, 2), EntityType.GOD_PELLET);
-                    ep.acceleration = new Vector2(-400, 400);
-                    ep.Color = RandomColor();
+                    Event kurmaPellet = Level.spawnEvent(vishnuKurma.Position + new Vector2(-10, 2), EntityType.GOD_PELLET);
+                    kurmaPellet.acceleration = new Vector2(-400, 400);
+                    kurmaPellet.Color = RandomColor();
 
-                    Event el = Level.spawnEvent(vishnuNarasimha.Position + new Vector2(28, 26), EntityType.GOD_PELLET);
-                    el.acceleration = new Vector2(1500, 100);
-                    el.Color = RandomColor();
+                    Event narasimhaPellet = Level.spawnEvent(vishnuNarasimha.Position + new Vector2(28, 26), EntityType.GOD_PELLET);
+                    narasimhaPellet.acceleration = new Vector2(1500, 100);
+                    narasimhaPellet.Color = RandomColor();
 
-                    Event ev = Level.spawnEvent(vishnuVaraha.Position + new Vector2(12, 25), EntityType.GOD_PELLET);
-                    ev.acceleration = new Vector2(300, 200);
-                    ev.Color = RandomColor();
+                    Event varahaPellet = Level.spawnEvent(vishnuVaraha.Position + new Vector2(12, 25), EntityType.GOD_PELLET);
+                    varahaPellet.acceleration = new Vector2(300, 200);
+                    varahaPellet.Color = RandomColor();
 
                     if (LevelTransitionManager.isEcho(Level.Name))
                     {
@@ -686,9 +686,9 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
             {
                 // Keeps exactly one drill in the arena. When none exists, a new one spawns behind
                 // a 4x4 grid of smoke spaced 4 px apart.
-                Event db = Level.getFirstInstanceOf(EntityType.DRILL);
+                Event drill = Level.getFirstInstanceOf(EntityType.DRILL);
                 
-                if (db == null)
+                if (drill == null)
                 {
                     for (int i = 0; i < 16; i += 4)
                     {
@@ -730,8 +730,8 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
             {
                 // Runs for only one frame. It takes any leftover drill from the players before
                 // removing it, so no player keeps holding a removed event.
-                Event dc = Level.getFirstInstanceOf(EntityType.DRILL);
-                if (dc != null)
+                Event leftoverDrill = Level.getFirstInstanceOf(EntityType.DRILL);
+                if (leftoverDrill != null)
                 {
                     for (int i = 0; i < Level.Players.Count; i++)
                     {
@@ -750,19 +750,19 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                             }
                         }
                     }
-                    Level.removeEvent(dc);
+                    Level.removeEvent(leftoverDrill);
                 }
                 // The tile is read at column 36 but created at column 37. LegLessAttacking2 clears
                 // column 37 later.
-                Entity treme = Level.getTile(36,76);
-                if (treme == null)
+                Entity spikeTile = Level.getTile(36,76);
+                if (spikeTile == null)
                 {
-                    treme = new Entity(new Vector2(37 * Global.TileSizeX, 76 * Global.TileSizeY),
+                    spikeTile = new Entity(new Vector2(37 * Global.TileSizeX, 76 * Global.TileSizeY),
                         Color.White, texture, 0, Vector2.Zero, Vector2.One, SpriteEffects.None, 0f,
                         Animation.getAnimation("650"), new Rectangle(0, 0, 16, 16), Vector2.Zero,
                         CollisionType.Impassable, false, true, true);
-                    treme.Type = EntityType.LAST_STAGE_SPIKE;
-                    Level.setTile(37, 76, treme);
+                    spikeTile.Type = EntityType.LAST_STAGE_SPIKE;
+                    Level.setTile(37, 76, spikeTile);
                 }
 
                 // These tiles must exist in the level. Hiding them and making them passable opens
@@ -815,9 +815,9 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
 
                 // Beat one leg and two more spawn. Beat those two and a drill is offered as the
                 // way to hit the head.
-                Event dz = Level.getFirstInstanceOf(EntityType.BOSS4_LEG);
+                Event leg = Level.getFirstInstanceOf(EntityType.BOSS4_LEG);
 
-                if (dz == null)
+                if (leg == null)
                 {
                     Level.spawnEvent(new Vector2(31 * Global.TileSizeX, 66 * Global.TileSizeY), EntityType.BOSS4_LEG);
                     Level.spawnEvent(new Vector2(45 * Global.TileSizeX, 66 * Global.TileSizeY), EntityType.BOSS4_LEG);
@@ -828,16 +828,16 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
             {
                 SwitchAnimation("BuffaloHeadOpeningClosing");
 
-                Event dm = Level.getFirstInstanceOf(EntityType.BOSS4_LEG);
-                if (dm == null)
+                Event leg = Level.getFirstInstanceOf(EntityType.BOSS4_LEG);
+                if (leg == null)
                 {
 
                     // Clears the tile placed at (37,76) during the switch, freeing the spot next
                     // to the drill spawn.
                     Level.setTile(37, 76, null);
 
-                    Event exem = Level.getFirstInstanceOf(EntityType.DRILL);
-                    if (exem == null)
+                    Event drill = Level.getFirstInstanceOf(EntityType.DRILL);
+                    if (drill == null)
                     {
                         spawnSmoke(Level.convertTilePositionToPosition(new Vector2(36, 76)), new Rectangle(0, 0, 16, 16), 5, 2, 2, 2, 2);
                         Level.spawnEvent(Level.convertTilePositionToPosition(new Vector2(36, 76)), EntityType.DRILL);
@@ -881,12 +881,12 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                 }
                 finalCountdown.Update(gameTime.ElapsedGameTime.Milliseconds);
 
-                Event f = Level.getFirstInstanceOf(EntityType.HOURGLASS);
-                if (f != null)
+                Event hourglass = Level.getFirstInstanceOf(EntityType.HOURGLASS);
+                if (hourglass != null)
                 {
                     // Keeps the hourglass updating, presumably even when it would otherwise be
                     // skipped.
-                    f.ForceUpdate = true; 
+                    hourglass.ForceUpdate = true; 
                 }
 
                 spewTimer.Update(gameTime.ElapsedGameTime.Milliseconds);
@@ -947,9 +947,9 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                     spewTimer.Reset();
                     shotCount++;
 
-                    Event l = Level.spawnEvent(position + new Vector2(26, 50), EntityType.BOSS4_SHOT);
-                    l.drag.Y = Global.dragY;
-                    l.maxVelocity.Y = Global.maxVelocityY;
+                    Event shot = Level.spawnEvent(position + new Vector2(26, 50), EntityType.BOSS4_SHOT);
+                    shot.drag.Y = Global.dragY;
+                    shot.maxVelocity.Y = Global.maxVelocityY;
 
                     // The horizontal speed follows the distance to the player, capped at 160 plus
                     // a random 10..39. With the 60 px width, the center term is 60/2/2 = 15.
@@ -962,15 +962,15 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                     // half-width.
                     if (Level.Player.Position.X < position.X + sourceRectangle.Width / 2)
                     {
-                        l.Facing = Facing.left;
+                        shot.Facing = Facing.left;
                     }
                     else
                     {
-                        l.Facing = Facing.right;
+                        shot.Facing = Facing.right;
                     }
 
-                    l.maxVelocity.X = randSpeed;
-                    l.acceleration.Y = 250 - randSpeed;
+                    shot.maxVelocity.X = randSpeed;
+                    shot.acceleration.Y = 250 - randSpeed;
                 }
             }
             else if (bossState == State.HugeHeadTakingDamage)    
@@ -1050,12 +1050,12 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                     {
                         lilSpawnTimer.Reset();
 
-                        Vector2 supos = new Vector2(Level.rand.Next((int)position.X, (int)position.X + sourceRectangle.Width), 
+                        Vector2 spawnSpot = new Vector2(Level.rand.Next((int)position.X, (int)position.X + sourceRectangle.Width), 
                             Level.rand.Next((int)position.Y, (int)position.Y + sourceRectangle.Height));
 
-                        Event ep = Level.spawnEvent(supos, EntityType.BROKEN_ROCKS);
-                        ep.Color = Color.LightBlue;
-                        Level.spawnEvent(supos, EntityType.GHOST_MAN);
+                        Event rocks = Level.spawnEvent(spawnSpot, EntityType.BROKEN_ROCKS);
+                        rocks.Color = Color.LightBlue;
+                        Level.spawnEvent(spawnSpot, EntityType.GHOST_MAN);
                     }
                 }
             }

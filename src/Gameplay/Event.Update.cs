@@ -76,7 +76,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                     // fixed 16x16 box.
                     if (Camera.scaledViewPort.Left > (this.homePosition.X + this.hitbox.Width) || Camera.scaledViewPort.Right < this.homePosition.X)
                     {
-                        bool result2 = true;
+                        bool homeTileFree = true;
                         Rectangle rect = new Rectangle((int)this.homePosition.X, (int)this.homePosition.Y, 16, 16);
                         // Any object that collides with enemies and overlaps the 16x16 home tile
                         // blocks the respawn. The loop always scans the whole list, because it has
@@ -85,14 +85,14 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                         {
                             if (Level.Events[i] != null && Level.Events[i].collidesWithEnemies)
                             {
-                                Rectangle rect2 = Level.Events[i].HitboxWorld();
-                                if (rect2.Intersects(rect))
+                                Rectangle otherHitbox = Level.Events[i].HitboxWorld();
+                                if (otherHitbox.Intersects(rect))
                                 {
-                                    result2 = false;
+                                    homeTileFree = false;
                                 }
                             }
                         }
-                        if (result2)
+                        if (homeTileFree)
                         {
                             this.readyForRespawn = false;
                             // Activate rebuilds the object at its home position with the same
@@ -535,8 +535,8 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                                 }
                                 else
                                 {
-                                    float markus = 9 - Math.Abs(faster);
-                                    newScaleFactor = markus * ONE_PIXEL_SCALED / 2;
+                                    float slowness = 9 - Math.Abs(faster);
+                                    newScaleFactor = slowness * ONE_PIXEL_SCALED / 2;
                                 }
                                 scale = new Vector2(newScaleFactor, newScaleFactor);
                                 // The hitbox is rebuilt from the new scale, starting from a 32x32
@@ -1548,12 +1548,12 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                         Rectangle hb = worldHitbox;
                         // Reads the tile 5 pixels above the bottom centre of the hitbox, which is
                         // the surface the object stands in.
-                        Vector2 logpos = new Vector2(hb.Center.X, hb.Bottom - 5);
-                        var arely = Level.convertPositionToTilePosition(logpos);
-                        Entity ipseWater = Level.getTile((int)arely.X, (int)arely.Y);
-                        if (ipseWater != null)
+                        Vector2 surfacePoint = new Vector2(hb.Center.X, hb.Bottom - 5);
+                        var surfaceTilePosition = Level.convertPositionToTilePosition(surfacePoint);
+                        Entity surfaceTile = Level.getTile((int)surfaceTilePosition.X, (int)surfaceTilePosition.Y);
+                        if (surfaceTile != null)
                         {
-                            switch (ipseWater.Type)
+                            switch (surfaceTile.Type)
                             {
                                 case EntityType.WATER2:
                                 case EntityType.WATER3:
@@ -1581,9 +1581,9 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                                     break;
                             }
                             //FREEZING SURFACE TYPE 1933
-                            if (ipseWater.CurrentAnimation.Name == 1933.ToString())
+                            if (surfaceTile.CurrentAnimation.Name == 1933.ToString())
                             {
-                                position = new Vector2(position.X, ipseWater.Position.Y - Global.TileSizeY);
+                                position = new Vector2(position.X, surfaceTile.Position.Y - Global.TileSizeY);
                                 desiredPosition = position;
                             }
                         }

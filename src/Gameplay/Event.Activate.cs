@@ -854,7 +854,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                 // no collision or motion.
                 case EntityType.GRAVITY_FLIPPER_IMAGE:
                     {
-                        this.SwitchAnimation(645.ToString());
+                        this.SwitchAnimation("645");
 
                         layer = 0.1f;
                         pickupAble = false;
@@ -876,7 +876,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                 // The same still-image setup as GRAVITY_FLIPPER_IMAGE, with its own animation id.
                 case EntityType.BOSS4_SHOT_IMAGE:
                     {
-                        this.SwitchAnimation(2065.ToString());
+                        this.SwitchAnimation("2065");
 
                         layer = 0.1f;
                         pickupAble = false;

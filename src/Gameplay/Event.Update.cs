@@ -1581,7 +1581,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                                     break;
                             }
                             //FREEZING SURFACE TYPE 1933
-                            if (surfaceTile.CurrentAnimation.Name == 1933.ToString())
+                            if (surfaceTile.CurrentAnimation.Name == "1933")
                             {
                                 position = new Vector2(position.X, surfaceTile.Position.Y - Global.TileSizeY);
                                 desiredPosition = position;

@@ -1194,8 +1194,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                                     scale = Vector2.One;
                                     color = Color.White;
                                     resetTimer(TimerNameType.SPIT_TIMER);
-                                    Event e = null;
-                                    e = Level.spawnEvent(new Vector2(position.X + 8, position.Y + 8), EntityType.SPIT_ROCK);
+                                    Event e = Level.spawnEvent(new Vector2(position.X + 8, position.Y + 8), EntityType.SPIT_ROCK);
                                     e.facing = facing;
                                     if (LevelTransitionManager.isEcho(Level.Name))
                                     {

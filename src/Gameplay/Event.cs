@@ -554,8 +554,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                         PickupGrabState pickupCache = this.pickupGrabState;
                         PickupGrabState lastPickupCache = this.previousPickupGrabState;
                         Vector2 originCache = this.origin;
-                        bool pickupAbleCache = false;
-                        pickupAbleCache = this.pickupAble;
+                        bool pickupAbleCache = this.pickupAble;
                         CollisionType collisionTypeCache = this.CollisionType;
 
                         // Activate reinitialises the event from its type, so every field that must

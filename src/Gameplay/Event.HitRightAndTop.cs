@@ -298,9 +298,9 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                 {
                     squishing = false;
                     // Holding an hourglass toggles time-stop each contact. Ending the squish and
-                    // completing timer 20 first keeps a squish already in progress from running on
+                    // completing the squish timer first keeps a squish already in progress from running on
                     // through the toggle.
-                    Timers[20].ForceComplete();
+                    Timers[(int)TimerNameType.SQUISH_TIMER].ForceComplete();
 
                     if (enemyState == EnemyState.Time_Stopped)
                     {
@@ -501,17 +501,17 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
 
             if (type == EntityType.HORIZONTAL_FIRE && p.type == EntityType.HORIZONTAL_FIRE)
             {
-                // Two horizontal fires meeting: the solid one ends its timer 1 early. If this one
+                // Two horizontal fires meeting: the solid one ends its freeze timer early. If this one
                 // is solid, p is left alone.
                 if (CollisionType == CollisionType.Impassable)
                 {
-                    Timers[1].ForceComplete();
+                    Timers[(int)TimerNameType.FREEZE_TIMER_NAME].ForceComplete();
                     return;
                 }
 
                 if (p.CollisionType == CollisionType.Impassable)
                 {
-                    p.Timers[1].ForceComplete();
+                    p.Timers[(int)TimerNameType.FREEZE_TIMER_NAME].ForceComplete();
                 }
 
                 return;

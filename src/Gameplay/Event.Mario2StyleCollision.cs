@@ -31,7 +31,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay {
 
             if (this.pickupGrabState == PickupGrabState.Thrown || this.previousPickupGrabState == PickupGrabState.Thrown) {
                 // Next excludes its upper bound, so the delay is 100 to 299 ms.
-                Timers[0].MaxMilliseconds = (ushort)Level.rand.Next(100, 300);
+                Timers[(int)TimerNameType.FORCED_JUMP_TIMER_NAME].MaxMilliseconds = (ushort)Level.rand.Next(100, 300);
                 resetTimer(Common.TimerNameType.FORCED_JUMP_TIMER_NAME);
                 this.forceJump = true;
                 origin = new Vector2(8f, 8f);

@@ -189,10 +189,10 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                                 movable = false;
                             }
                             updateTimer(TimerNameType.FREEZE_TIMER_NAME, gameTime.ElapsedGameTime.Milliseconds);
-                            // Timers[1] is read here as the freeze timer. For the last 20% of the
+                            // The freeze timer is read here. For the last 20% of the
                             // freeze the object flashes as a warning, and before that it is tinted
                             // light blue.
-                            if (Timers[1].PercentDone() > .8f)
+                            if (Timers[(int)TimerNameType.FREEZE_TIMER_NAME].PercentDone() > .8f)
                             {
                                 Flash();
                             }
@@ -218,7 +218,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                                     }
                                     else
                                     {
-                                        Timers[1].ForceComplete();
+                                        Timers[(int)TimerNameType.FREEZE_TIMER_NAME].ForceComplete();
                                     }
                                 }
                                 else
@@ -320,9 +320,9 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                             rotation = 0;
                             rippling = false;
                             squishing = false;
-                            // Timers[20] is forced complete here, which cuts short any effect it
+                            // The squish timer is forced complete here, which cuts short any effect it
                             // was timing while the object is held.
-                            Timers[20].ForceComplete();
+                            Timers[(int)TimerNameType.SQUISH_TIMER].ForceComplete();
                             break;
                         case PickupGrabState.PickedUp:
                             // A carried object is drawn upside down, and the bit is combined with
@@ -333,7 +333,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                             rotation = 0;
                             rippling = false;
                             squishing = false;
-                            Timers[20].ForceComplete();
+                            Timers[(int)TimerNameType.SQUISH_TIMER].ForceComplete();
                             break;
                         case PickupGrabState.Thrown:
                             if (facing == Facing.right)
@@ -427,7 +427,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                                     upLerp += .003f;
                                     rippling = false;
                                     squishing = false;
-                                    Timers[20].ForceComplete();
+                                    Timers[(int)TimerNameType.SQUISH_TIMER].ForceComplete();
                                 }
                             }
                             else
@@ -693,7 +693,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                                         velocity.Y = 0;
                                     }
                                 }
-                                else if (Timers[8].CurrentMilliseconds > 0)
+                                else if (Timers[(int)TimerNameType.WAIT_TIMER_NAME].CurrentMilliseconds > 0)
                                 {
                                     velocity.X = 0;
                                     updateTimer(TimerNameType.WAIT_TIMER_NAME, gameTime.ElapsedGameTime.Milliseconds);
@@ -1175,16 +1175,16 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                             if (enemyState == EnemyState.Normal && pickupGrabState == 0 && onScreen)
                             {
                                 updateTimer(TimerNameType.SPIT_TIMER, gameTime.ElapsedGameTime.Milliseconds);
-                                // Timers[12] is read as the spit timer. The spitter flashes after
+                                // The spit timer is read here. The spitter flashes after
                                 // 60% and also swells after 80%, as a warning, then snaps back to
                                 // normal size when it spits.
-                                if (Timers[12].PercentDone() > .8f)
+                                if (Timers[(int)TimerNameType.SPIT_TIMER].PercentDone() > .8f)
                                 {
                                     origin = new Vector2(8, 16);
                                     targetScale = new Vector2(1.3f, 1.3f);
                                     SolidFlash();
                                 }
-                                else if (Timers[12].PercentDone() > .6f)
+                                else if (Timers[(int)TimerNameType.SPIT_TIMER].PercentDone() > .6f)
                                 {
                                     SolidFlash();
                                 }
@@ -1212,9 +1212,9 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                         case EntityType.HOURGLASS:
                         case EntityType.DRILL:
                         case EntityType.WOOD_MOBYM:
-                            // Timers[18] is read here as the scale timer. The object is greyed out
+                            // The scale timer is read here. The object is greyed out
                             // during the first half of a scale effect.
-                            if (Timers[18].CurrentMilliseconds > 0 && Timers[18].PercentDone() < 0.5f)
+                            if (Timers[(int)TimerNameType.SCALE_TIMER].CurrentMilliseconds > 0 && Timers[(int)TimerNameType.SCALE_TIMER].PercentDone() < 0.5f)
                             {
                                 color = new Color(200, 200, 200, 200);
                             }
@@ -1390,9 +1390,9 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                         FlashBlack();
                         updateTimer(TimerNameType.FLASH_TIMER, gameTime.ElapsedGameTime.Milliseconds);
                     }
-                    // Timers[19] is read as the timer for the growth after death. When it has a
+                    // This is the timer for the growth after death. When it has a
                     // length, the scale creeps toward its target at 0.7% per frame.
-                    if (Timers[19].MaxMilliseconds != 0)
+                    if (Timers[(int)TimerNameType.BIGGER_AFTER_DEATH_NAME].MaxMilliseconds != 0)
                     {
                         updateTimer(TimerNameType.BIGGER_AFTER_DEATH_NAME, gameTime.ElapsedGameTime.Milliseconds);
                         scale = Vector2.Lerp(scale, targetScale, .007f);
@@ -1409,7 +1409,7 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
                             origin = Vector2.Zero;
                             color = Color.White;
                         }
-                        else if (Timers[18].PercentDone() < .5f)
+                        else if (Timers[(int)TimerNameType.SCALE_TIMER].PercentDone() < .5f)
                         {
                             scale = Vector2.Lerp(scale, targetScale, .14f);
                         }

@@ -255,7 +255,7 @@ public class Player : PhysicsEntity, Resettable
             // Health starts at 1, and ProcessType raises it to 3 for normal players.
             health = 1;
 
-            Timers[6].ForceComplete();
+            Timers[(int)TimerNameType.HIT_INVINCIBLE_TIMER].ForceComplete();
 
             ProcessType(type);
             standOnEnemy = null;
@@ -558,7 +558,7 @@ public class Player : PhysicsEntity, Resettable
             else
             {
                 //Player is moving UP
-                Timers[22].ForceComplete();
+                Timers[(int)TimerNameType.JUMP_TIMER_NAME].ForceComplete();
             }
         }
 
@@ -638,9 +638,9 @@ public class Player : PhysicsEntity, Resettable
                 // The time a pickup takes depends on the enemy's size: 500 ms at normal scale and
                 // 1000 ms for any other scale.
                 if(standOnEnemy.Scale.Y == 1)
-                    Timers[23].MaxMilliseconds = 500;
+                    Timers[(int)TimerNameType.PICKUP_TIMER_NAME].MaxMilliseconds = 500;
                 else
-                    Timers[23].MaxMilliseconds = 1000;
+                    Timers[(int)TimerNameType.PICKUP_TIMER_NAME].MaxMilliseconds = 1000;
 
                 // Landing on a live horizontal fire hurts the player and removes the fire in a
                 // puff of smoke.
@@ -1265,9 +1265,9 @@ public class Player : PhysicsEntity, Resettable
 
         public bool pickingUp()
         {
-            // A pickup is in progress while timer 23 holds any elapsed time. The first updateTimer
+            // A pickup is in progress while the pickup timer holds any elapsed time. The first updateTimer
             // of 16 ms on a pickup press starts it, and resetting the timer ends it.
-            return Timers[23].CurrentMilliseconds > 0;
+            return Timers[(int)TimerNameType.PICKUP_TIMER_NAME].CurrentMilliseconds > 0;
         }
 
         private void syncCarryingEnemyPosition()
@@ -1476,9 +1476,9 @@ public class Player : PhysicsEntity, Resettable
 
                 //holding throw speeds up the text
                 if (input.IsButtonDown(controllerBinding.getThrowButton(), playerIndex) || input.IsKeyDown(controllerBinding.getThrowKey(), playerIndex))
-                    Timers[26].MaxMilliseconds = 16;
+                    Timers[(int)TimerNameType.TALKING_TIMER].MaxMilliseconds = 16;
                 else
-                    Timers[26].MaxMilliseconds = 80;
+                    Timers[(int)TimerNameType.TALKING_TIMER].MaxMilliseconds = 80;
 
                 if (input.IsNewButtonPress(controllerBinding.getThrowButton(), playerIndex) || input.IsNewKeyPress(controllerBinding.getThrowKey(), playerIndex))
                 {

@@ -767,29 +767,29 @@ namespace CurseOfTheCrescentIsleDX.Gameplay
 
                 // These tiles must exist in the level. Hiding them and making them passable opens
                 // the arena for the leg phase; a missing tile would throw a null reference.
-                Entity er = Level.getTile(49, 74);
-                Entity es = Level.getTile(50, 74);
-                Entity et = Level.getTile(51, 74);
-                Entity eu = Level.getTile(47, 71);
-                Entity ev = Level.getTile(48, 71);
-                Entity ew = Level.getTile(42, 68);
-                Entity ex = Level.getTile(43, 68);
-                Entity ey = Level.getTile(25, 68);
-                Entity ez = Level.getTile(26, 68);
-                Entity fa = Level.getTile(20, 71);
-                Entity fb = Level.getTile(21, 71);
+                Entity rightLowLedge1 = Level.getTile(49, 74);
+                Entity rightLowLedge2 = Level.getTile(50, 74);
+                Entity rightLowLedge3 = Level.getTile(51, 74);
+                Entity rightMiddleLedge1 = Level.getTile(47, 71);
+                Entity rightMiddleLedge2 = Level.getTile(48, 71);
+                Entity rightHighLedge1 = Level.getTile(42, 68);
+                Entity rightHighLedge2 = Level.getTile(43, 68);
+                Entity leftHighLedge1 = Level.getTile(25, 68);
+                Entity leftHighLedge2 = Level.getTile(26, 68);
+                Entity leftMiddleLedge1 = Level.getTile(20, 71);
+                Entity leftMiddleLedge2 = Level.getTile(21, 71);
 
-                er.Visible = false; er.CollisionType = CollisionType.Passable;
-                es.Visible = false; es.CollisionType = CollisionType.Passable;
-                et.Visible = false; et.CollisionType = CollisionType.Passable;
-                eu.Visible = false; eu.CollisionType = CollisionType.Passable;
-                ev.Visible = false; ev.CollisionType = CollisionType.Passable;
-                ew.Visible = false; ew.CollisionType = CollisionType.Passable;
-                ex.Visible = false; ex.CollisionType = CollisionType.Passable;
-                ey.Visible = false; ey.CollisionType = CollisionType.Passable;
-                ez.Visible = false; ez.CollisionType = CollisionType.Passable;
-                fa.Visible = false; fa.CollisionType = CollisionType.Passable;
-                fb.Visible = false; fb.CollisionType = CollisionType.Passable;
+                rightLowLedge1.Visible = false; rightLowLedge1.CollisionType = CollisionType.Passable;
+                rightLowLedge2.Visible = false; rightLowLedge2.CollisionType = CollisionType.Passable;
+                rightLowLedge3.Visible = false; rightLowLedge3.CollisionType = CollisionType.Passable;
+                rightMiddleLedge1.Visible = false; rightMiddleLedge1.CollisionType = CollisionType.Passable;
+                rightMiddleLedge2.Visible = false; rightMiddleLedge2.CollisionType = CollisionType.Passable;
+                rightHighLedge1.Visible = false; rightHighLedge1.CollisionType = CollisionType.Passable;
+                rightHighLedge2.Visible = false; rightHighLedge2.CollisionType = CollisionType.Passable;
+                leftHighLedge1.Visible = false; leftHighLedge1.CollisionType = CollisionType.Passable;
+                leftHighLedge2.Visible = false; leftHighLedge2.CollisionType = CollisionType.Passable;
+                leftMiddleLedge1.Visible = false; leftMiddleLedge1.CollisionType = CollisionType.Passable;
+                leftMiddleLedge2.Visible = false; leftMiddleLedge2.CollisionType = CollisionType.Passable;
 
                 Level.removeAllInstancesOf(EntityType.LEFT_HAND);
                 Level.removeAllInstancesOf(EntityType.RIGHT_HAND);
